@@ -1,0 +1,9 @@
+namespace BrateNex.ClassLibrary.InstrumentModels.Jalrevo
+{
+    public class JalrevoEnums
+    {
+        public JalrevoEnums()
+        {
+        }
+    }
+}

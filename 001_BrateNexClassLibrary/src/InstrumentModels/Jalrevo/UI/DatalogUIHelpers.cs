@@ -1,0 +1,9 @@
+namespace BrateNex.ClassLibrary.InstrumentModels.Jalrevo.UI
+{
+    public class DatalogUIHelpers
+    {
+        public DatalogUIHelpers()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrateNex.Connectivity;
+
+public class PlatformClass1
+{
+    public PlatformClass1()
+    {
+    }
+}

@@ -1,0 +1,27 @@
+using Newtonsoft.Json;
+
+namespace BrateNex.Library.Helpers
+{
+    public static class JsonExtension
+    {
+        /// <summary>
+        /// Runs Json.NET on a thread-pool thread; parse exceptions surface when the task is
+        /// awaited.
+        /// </summary>
+        public static async Task<T> ToObjectAsync<T>(string value)
+        {
+            return await Task.Run(() =>
+            {
+                return JsonConvert.DeserializeObject<T>(value);
+            });
+        }
+
+        public static async Task<string> StringifyAsync(object value)
+        {
+            return await Task.Run(() =>
+            {
+                return JsonConvert.SerializeObject(value);
+            });
+        }
+    }
+}
