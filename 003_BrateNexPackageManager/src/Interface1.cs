@@ -6,7 +6,7 @@ namespace BrateNex.PackageManager
     /// <summary>
     /// TELLERIXPC and SELRONEXPC download the same package as QUADEREN.
     /// </summary>
-    public enum SoftwarePlatform { QUADEREN, IONPRODUCTION, TELLERIXPC, SELRONEXPC }
+    public enum SoftwarePlatform { QUADEREN, IONPRODUCTION, TELLERIXPC, SELRONEXPC, WebApp }
     public interface IPackageUpdater
     {
         Version CurrentAppVersion { get; }

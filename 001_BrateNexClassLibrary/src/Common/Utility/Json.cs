@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Text.Json;
 using Newtonsoft.Json;
-using Microsoft.Maui.Controls;
 
 namespace BrateNex.ClassLibrary.Common.Utility
 {

@@ -1,4 +1,4 @@
-using BrateNex.ClassLibrary.TestjigModels.TestjigEnums;
+using static BrateNex.ClassLibrary.TestjigModels.TestjigEnums;
 
 namespace BrateNex.ClassLibrary.ProductionModels.Panther;
 public class PCBTestjigMessage

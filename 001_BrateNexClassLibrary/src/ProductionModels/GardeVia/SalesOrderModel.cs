@@ -1,0 +1,6 @@
+namespace BrateNex.ClassLibrary.ProductionModels.GardeVia
+{
+    public class SalesOrderModel
+    {
+    }
+}
