@@ -38,6 +38,8 @@ namespace BrateNex.Database.Repos
                 // failure, including during save, gives false.
                 await _context.IONConnectTelemetry.AddRangeAsync(models);
                 await _context.SaveChangesAsync();
+                // Stop tracking the saved rows, so a later delete of the same rows read back by date can attach them.
+                models.ForEach(m => _context.Entry(m).State = EntityState.Detached);
                 return true;
             }
             catch (Exception e)

@@ -2,7 +2,7 @@ using System;
 
 namespace BrateNex.Database.Models.ZalbeVex
 {
-    public class ZalbeVexTelemetry
+    public class IONConnectTelemetry
     {
         /// <summary>
         /// By EF Core convention an int property named ID becomes the key. This type has no
@@ -16,7 +16,7 @@ namespace BrateNex.Database.Models.ZalbeVex
         public float RH { get; set; }
         public float Temperature { get; set; }
         public float Pressure { get; set; }
-        public ZalbeVexTelemetry()
+        public IONConnectTelemetry()
         {
         }
     }

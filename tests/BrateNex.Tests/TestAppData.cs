@@ -1,0 +1,15 @@
+using System.Runtime.CompilerServices;
+
+namespace BrateNex.Tests;
+
+static class TestAppData
+{
+    public static string Folder { get; private set; }
+
+    [ModuleInitializer]
+    internal static void Init()
+    {
+        Folder = Directory.CreateTempSubdirectory("bratenex-tests-").FullName;
+        Environment.SetEnvironmentVariable("BRATENEX_APPDATA", Folder);
+    }
+}
