@@ -5,11 +5,13 @@ namespace BrateNex.Tests;
 static class TestAppData
 {
     public static string Folder { get; private set; }
+    public static string Exports => Path.Combine(Folder, "exports");
 
     [ModuleInitializer]
     internal static void Init()
     {
         Folder = Directory.CreateTempSubdirectory("bratenex-tests-").FullName;
         Environment.SetEnvironmentVariable("BRATENEX_APPDATA", Folder);
+        Environment.SetEnvironmentVariable("BRATENEX_EXPORTS", Exports);
     }
 }

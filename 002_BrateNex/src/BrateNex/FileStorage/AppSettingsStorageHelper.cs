@@ -1,7 +1,6 @@
 using BrateNex.ClassLibrary.AppModels;
 using BrateNex.ClassLibrary.ProductionModels.GardeVia;
 using BrateNex.ClassLibrary.ProductionModels.Lamps;
-using BrateNex.ClassLibrary.ProductionModels.Searchpro;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
