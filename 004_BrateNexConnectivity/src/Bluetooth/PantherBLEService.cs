@@ -1,6 +1,6 @@
 using System.Text;
 using BrateNex.Connectivity.Helpers;
-using BrateNex.Connectivity.Helpers.PacketTypes;
+using static BrateNex.Connectivity.Helpers.PacketTypes;
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
 using Microsoft.UI.Xaml;
 using Windows.Devices.Bluetooth;
@@ -10,7 +10,6 @@ using Windows.Devices.Enumeration;
 using Windows.Devices.Radios;
 using Windows.Storage.Streams;
 using Windows.Security.Cryptography;
-using WinRT;
 
 namespace BrateNex.Connectivity.Bluetooth;
 

@@ -1,7 +1,7 @@
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
 using BrateNex.Connectivity.Bluetooth;
 using BrateNex.Connectivity.Helpers;
-using BrateNex.Connectivity.Helpers.PacketTypes;
+using static BrateNex.Connectivity.Helpers.PacketTypes;
 using BrateNex.Connectivity.Models.Panther;
 using BrateNex.Connectivity.USB;
 using BrateNex.Database;

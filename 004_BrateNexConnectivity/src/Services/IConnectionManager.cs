@@ -1,27 +1,19 @@
 using BrateNex.Connectivity.Bluetooth;
 using BrateNex.Connectivity.Helpers;
 using BrateNex.Connectivity.Models.Panther;
-using BrateNex.Connectivity.Utilities;
 using BrateNex.Connectivity.USB;
-using BrateNex.ClassLibrary.Database;
 using BrateNex.ClassLibrary.InstrumentModels;
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
-using BrateNex.ClassLibrary.Measurement;
-using BrateNex.ClassLibrary.MesLogging;
-using BrateNex.ClassLibrary.SoftwareUpdate;
 using Newtonsoft.Json;
 using System.Timers;
 using static BrateNex.ClassLibrary.InstrumentModels.Panther.PantherEnums;
 using Timer = System.Timers.Timer;
-using BrateNex.Database.DbModels;
 using BrateNex.FileStorage;
 using System.Linq.Expressions;
 using BrateNex.ClassLibrary.InstrumentModels.Jalrevo;
 using BrateNex.Connectivity.Services.Jalrevo;
 using static BrateNex.Connectivity.Helpers.PacketTypes;
-using static Microsoft.Maui.ApplicationModel.Permissions;
 using BrateNex.Connectivity.Wifi;
-using ManagedNativeWifi;
 using System.IO.Ports;
 using BrateNex.ClassLibrary.InstrumentModels.ConnectION;
 

@@ -1,4 +1,4 @@
-using BrateNex.Connectivity.Helpers.PacketTypes;
+using static BrateNex.Connectivity.Helpers.PacketTypes;
 using BrateNex.Connectivity.Models.Panther;
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
 using BrateNex.Database;

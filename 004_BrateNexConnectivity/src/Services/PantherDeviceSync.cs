@@ -1,6 +1,5 @@
-using BrateNex.Connectivity.Helpers.PacketTypes;
+using static BrateNex.Connectivity.Helpers.PacketTypes;
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
-using BrateNex.Connectivity.MqttClientService;
 using BrateNex.Database;
 using BrateNex.FileStorage;
 using static BrateNex.ClassLibrary.InstrumentModels.Panther.PantherEnums;

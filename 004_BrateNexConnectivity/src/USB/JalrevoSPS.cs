@@ -200,7 +200,7 @@ namespace BrateNex.Connectivity.USB
                 _ring.Clear(); // start clean
                 SerialPort.DataReceived += OnDataReceived;
                 StartTimer();
-                ActiveConnection = ACTIVECONNECTION.SENSORMODULE;
+                ActiveConnection = ACTIVECONNECTION.SENSOR_MODULE;
 
                 // The serial passed here is the one read by CheckCOMPort.
                 SensorModuleConnectedEvent?.Invoke(this, _sensorModuleSerial);
@@ -539,7 +539,7 @@ namespace BrateNex.Connectivity.USB
                 StopTimer();
                 SerialPort.DataReceived -= OnDataReceived;
 
-                if (ActiveConnection == ACTIVECONNECTION.SENSORMODULE)
+                if (ActiveConnection == ACTIVECONNECTION.SENSOR_MODULE)
                 {
                     SensorModuleDisconnectedEvent?.Invoke(this, _sensorModuleSerial);
                     // The serial is cleared, so a reconnect needs CheckCOMPort again to report a

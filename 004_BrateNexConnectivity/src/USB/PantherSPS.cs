@@ -1,6 +1,7 @@
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
 using BrateNex.Connectivity.Helpers;
-using BrateNex.Connectivity.Helpers.PacketTypes;
+using static BrateNex.Connectivity.Helpers.PacketTypes;
+using static BrateNex.ClassLibrary.InstrumentModels.Panther.PantherEnums;
 using System.IO.Ports;
 using System.Text;
 using System.Timers;

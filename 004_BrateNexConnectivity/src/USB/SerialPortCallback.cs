@@ -10,6 +10,7 @@ namespace BrateNex.Connectivity.USB
         MESSAGE_NULL,
         SERIAL_PORT_DISCONNECTED,
         SERIAL_PORT_NULL,
-        CRC_FAIL
+        CRC_FAIL,
+        SUCCESS
     }
 }

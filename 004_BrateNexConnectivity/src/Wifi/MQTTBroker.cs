@@ -1,3 +1,4 @@
+using MQTTnet;
 using MQTTnet.Server;
 
 namespace BrateNex.Connectivity.Wifi

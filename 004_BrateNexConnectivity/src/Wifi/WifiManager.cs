@@ -27,7 +27,7 @@ namespace BrateNex.Connectivity.Wifi
         }
 
         // Scan for available wifi networks
-        public IEnumerable<(string ssid, int signalStrength)> EnumerateNetworkSsidsAndSignalQualities()
+        public IEnumerable<(string ssid, int signalQuality)> EnumerateNetworkSsidsAndSignalQualities()
         {
             return NativeWifi.EnumerateAvailableNetworks()
                 .Select(x => (x.Ssid.ToString(), x.SignalQuality));

@@ -72,6 +72,12 @@ public enum JALREVO_CMD
 	GET_OPERATION_MODE				= 0x1102,
 	SET_OPERATION_MODE				= 0x1103,
 
+	CMD_GET_DEVICE_IDENTIFIER		= 0x1120,
+	GET_FIRMWARE_PACKET				= 0x1121,
+	ACK_DATA_PACKET					= 0x1122,
+	FIRMWARE_DATA					= 0x1123,
+	ACK_FW_STATUS_MSG				= 0x1124,
+
 
 	/// <summary>
 	/// This code sits outside the 0x1000 to 0x1103 range used by every other command.
@@ -140,7 +146,16 @@ public enum JALREVO_CYCLE_STATUS
 	INJECTING_SAMPLE	= 0x08,
 	SAMPLING			= 0x10,
 	FLUSHING			= 0x20,
-    PREPARING_NEXT_SAMPLE = 0x40
+    PREPARING_NEXT_SAMPLE = 0x40,
+
+	// The sensor module's cycle states, sent as one status byte.
+	IDLE				= 0x00,
+	START				= 0x80,
+	RUNNING				= 0x81,
+	GRAPH_ACQUIRED		= 0x82,
+	DONE				= 0x83,
+	ERROR				= 0x84,
+	STANDBY				= 0x85
 }
 
 public enum JALREVO_CONNECTION_TYPE

@@ -1,9 +1,6 @@
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
 using BrateNex.ClassLibrary.InstrumentModels;
-using BrateNex.ClassLibrary.Measurement;
-using BrateNex.ClassLibrary.SoftwareUpdate;
 using Newtonsoft.Json;
-using ManagedNativeWifi;
 
 namespace BrateNex.Connectivity.Models.Panther
 {

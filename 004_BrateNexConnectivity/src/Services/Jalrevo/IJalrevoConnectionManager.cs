@@ -2,7 +2,6 @@ namespace BrateNex.Connectivity.Services.Jalrevo;
 
 using BrateNex.ClassLibrary.InstrumentModels.Jalrevo;
 using BrateNex.Connectivity.USB;
-using BrateNex.Connectivity.Utilities;
 using BrateNex.Connectivity.Wifi;
 using System;
 using System.Threading.Tasks;
@@ -12,9 +11,7 @@ using System.Timers;
 using Timer = System.Timers.Timer;
 using BrateNex.ClassLibrary.InstrumentModels;
 using BrateNex.Connectivity.Bluetooth;
-using NModbus;
 using BrateNex.Database;
-using BrateNex.Database.DbModels;
 
 
 /// <summary>

@@ -1,5 +1,4 @@
 using BrateNex.Connectivity.Bluetooth;
-using BrateNex.Connectivity.Helpers.Panther;
 using BrateNex.Connectivity.Models;
 using BrateNex.Connectivity.USB;
 using BrateNex.Connectivity.Wifi;
@@ -11,8 +10,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using BrateNex.Connectivity.Helpers.Jalrevo;
 using BrateNex.ClassLibrary.InstrumentModels.Jalrevo;
-using BrateNex.ClassLibrary.InstrumentModels.Jalrevo.Calibration;
-using Microsoft.Maui.Controls;
 
 namespace BrateNex.Connectivity.Services.Jalrevo
 {

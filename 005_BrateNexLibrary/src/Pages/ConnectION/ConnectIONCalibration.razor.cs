@@ -140,7 +140,7 @@ public partial class ConnectIONCalibration : ComponentBase, IDisposable
         // runs again before reading the device.
         if (_timer.Enabled)
         {
-            var result = await modbusService.ReadRtuFloatHoldingRegister(_SlaveID, Connectivity.Modbus.ConnectIONModbusService.ConnectIONModbusAddress.ZIR);
+            var result = await modbusService.ReadRtuFloatHoldingRegister(_SlaveID, Connectivity.Modbus.ConnectIONModbusService.ConnectIONModbusAddress.SensormVValueRegister);
             _Interval++;
             // CalResponse always holds the newest reading, so pressing the step button in a
             // measuring step stores whatever was last polled.
@@ -166,7 +166,7 @@ public partial class ConnectIONCalibration : ComponentBase, IDisposable
     private async void StartNewCalibrationAsync()
     {
         // This puts the device into calibration mode before polling starts.
-        await modbusService.WriteRtuByteHoldingRegister(_SlaveID, Connectivity.Modbus.ConnectIONModbusService.ConnectIONModbusAddress.CalMode, 0x1 );
+        await modbusService.WriteRtuByteHoldingRegister(_SlaveID, Connectivity.Modbus.ConnectIONModbusService.ConnectIONModbusAddress.OperationModeRegister, 0x1 );
         
         // Clearing NewCalStarted shows the new-calibration panels, whose hidden attribute binds to
         // it. The other buttons and navigation stay locked until FinaliseCalibrationAsync.
@@ -418,7 +418,7 @@ public partial class ConnectIONCalibration : ComponentBase, IDisposable
     private async Task SendCalibrationToBoard(ConnectIONCalibrationModel model)
     {
         //Save ConnectION into mode 1
-        var writeToMode = await modbusService.SetOperationMode(_SlaveID, ConnectIONModbusService.WorkingModes.WriteMode);
+        var writeToMode = await modbusService.SetOperationMode(_SlaveID, ConnectIONModbusService.WorkingModes.CONFIG);
         if (writeToMode)
         {
             await Task.Delay(50);
@@ -426,7 +426,7 @@ public partial class ConnectIONCalibration : ComponentBase, IDisposable
             if (writeReg)
             {
                 await Task.Delay(50);
-                var mode = await modbusService.SetOperationMode(_SlaveID, ConnectIONModbusService.WorkingModes.RunMode);
+                var mode = await modbusService.SetOperationMode(_SlaveID, ConnectIONModbusService.WorkingModes.NORMAL);
                 if (mode)
                 {
                     Snackbar.Add(GetLocalised["CalSaved"], Severity.Success, x => x.SnackbarVariant = Variant.Outlined);

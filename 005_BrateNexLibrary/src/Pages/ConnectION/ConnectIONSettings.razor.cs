@@ -214,7 +214,7 @@ namespace BrateNex.Library.Pages.ConnectION
 
         private async Task GetPIDSupply()
         {
-            ushort data = await modbusService.ReadRtuSingleHoldingRegister(_SlaveID, ConnectIONModbusService.ConnectIONModbusAddress.PIDSupply);
+            ushort data = await modbusService.ReadRtuSingleHoldingRegister(_SlaveID, ConnectIONModbusService.ConnectIONModbusAddress.PIDSupplyRegister);
             // Any non-zero register value counts as supply on.
             _PIDSupply = data != 0;
             await InvokeAsync(StateHasChanged);
@@ -226,14 +226,14 @@ namespace BrateNex.Library.Pages.ConnectION
 
             // Writes 1 when _PIDSupply reads false and 0 when it reads true.
             int state = !_PIDSupply ? 1 : 0;
-            await modbusService.WriteRtuByteHoldingRegister(_SlaveID, ConnectIONModbusService.ConnectIONModbusAddress.PIDSupply, (byte)state);
+            await modbusService.WriteRtuByteHoldingRegister(_SlaveID, ConnectIONModbusService.ConnectIONModbusAddress.PIDSupplyRegister, (byte)state);
         }
 
         private async Task CheckErrors()
         {
             if (_firmwareUpdateBusy) return;
 
-            var data = await modbusService.ReadRtuSingleHoldingRegister(_SlaveID, ConnectIONModbusService.ConnectIONModbusAddress.SensorError);
+            var data = await modbusService.ReadRtuSingleHoldingRegister(_SlaveID, ConnectIONModbusService.ConnectIONModbusAddress.SensorErrorStatusRegister);
 
             // Codes outside 0 to 4 leave the previous error text in place. The working-status
             // switch below behaves the same way for its own codes.
@@ -258,7 +258,7 @@ namespace BrateNex.Library.Pages.ConnectION
 
             await Task.Delay(50);
 
-            var dataRAW = await modbusService.ReadRtuSingleHoldingRegister(_SlaveID, ConnectIONModbusService.ConnectIONModbusAddress.WorkingStatus);
+            var dataRAW = await modbusService.ReadRtuSingleHoldingRegister(_SlaveID, ConnectIONModbusService.ConnectIONModbusAddress.WorkingStatusRegister);
 
             switch (dataRAW)
             {
@@ -312,11 +312,11 @@ namespace BrateNex.Library.Pages.ConnectION
             // The local port settings and _SlaveID switch to the new values only when all three
             // steps succeed. A failure part way through leaves the page using the old address and
             // line settings.
-            if (await modbusService.SetOperationMode(_SlaveID, ConnectIONModbusService.WorkingModes.Configuration))
+            if (await modbusService.SetOperationMode(_SlaveID, ConnectIONModbusService.WorkingModes.CONFIG))
             {
                 if (await modbusService.WriteRtuSettingsToBoard(_SlaveID, model))
                 {
-                    if (await modbusService.SetOperationMode(_SlaveID, ConnectIONModbusService.WorkingModes.Operation))
+                    if (await modbusService.SetOperationMode(_SlaveID, ConnectIONModbusService.WorkingModes.NORMAL))
                     {
                         Snackbar.Add(GetLocalised["SettingsSaved"], Severity.Success, options => { options.SnackbarVariant = Variant.Outlined; });
 
@@ -460,7 +460,7 @@ namespace BrateNex.Library.Pages.ConnectION
 
         private async Task ClearLatch()
         {
-            await modbusService.WriteRtuByteHoldingRegister(_SlaveID, ConnectIONModbusService.ConnectIONModbusAddress.ClearLatch, 0x01);
+            await modbusService.WriteRtuByteHoldingRegister(_SlaveID, ConnectIONModbusService.ConnectIONModbusAddress.AlarmClearLatchRegister, 0x01);
         }
 
         /// <summary>

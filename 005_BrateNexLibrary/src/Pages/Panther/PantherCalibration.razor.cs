@@ -1,6 +1,6 @@
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
 using BrateNex.ClassLibrary.InstrumentModels.Panther.PantherEnums;
-using BrateNex.Connectivity.Helpers.PacketTypes;
+using static BrateNex.Connectivity.Helpers.PacketTypes;
 using BrateNex.Connectivity.Services;
 using BrateNex.Database;
 using BrateNex.Database.Models.Panther;

@@ -25,7 +25,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using BrateNex.Connectivity.Helpers.PacketTypes;
+using static BrateNex.Connectivity.Helpers.PacketTypes;
 using Timer = System.Timers.Timer;
 using InstrumentCommand = BrateNex.ClassLibrary.InstrumentModels.Panther.PantherEnums.InstrumentCommand;
 using ResponseFormat = BrateNex.ClassLibrary.InstrumentModels.Panther.PantherEnums.ResponseFormat;

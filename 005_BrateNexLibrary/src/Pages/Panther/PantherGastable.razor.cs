@@ -12,7 +12,7 @@ using Microsoft.Extensions.Localization;
 using MudBlazor;
 using System.Data;
 using System.Globalization;
-using BrateNex.Connectivity.Helpers.PacketTypes;
+using static BrateNex.Connectivity.Helpers.PacketTypes;
 using BrateNex.Connectivity.Services;
 using BrateNex.Database;
 using InstrumentCommand = BrateNex.ClassLibrary.InstrumentModels.Panther.PantherEnums.InstrumentCommand;

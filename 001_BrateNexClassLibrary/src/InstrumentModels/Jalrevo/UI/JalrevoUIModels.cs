@@ -8,12 +8,15 @@ namespace BrateNex.ClassLibrary.InstrumentModels.Jalrevo.UI
 	{
 		Available 	= 0,
 		Connected 	= 1,
-		Connecting 	= 2
+		Connecting 	= 2,
+		Idle		= 3,
+		Disconnected = 4
 	}
 	public enum BTConnectionStatus
 	{
 		Available 	= 0,
 		Connected 	= 1,
-		Connecting 	= 2
+		Connecting 	= 2,
+		Disconnect	= 3
 	}
 }

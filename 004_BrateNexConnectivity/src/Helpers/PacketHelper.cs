@@ -1,6 +1,6 @@
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
 
-namespace BrateNex.Library.Helpers
+namespace BrateNex.Connectivity.Helpers
 {
     public static class PacketHelper
     {
@@ -8,7 +8,7 @@ namespace BrateNex.Library.Helpers
         /// Pairs a data packet with the sender id and source; returns null when the packet is null
         /// or the id is null or empty.
         /// </summary>
-        public static PacketTypes.ReceivedDataPacket ExtractDataMessage(PacketTypes.DataPacket packet, string id, PantherEnums.CommsSource source)
+        public static PacketTypes.ReceivedDataPacket ExtractDataMessage(PacketTypes.DataPacket packet, string id, PantherEnums.CommsSource source = default)
         {
             try
             {
@@ -99,7 +99,13 @@ namespace BrateNex.Library.Helpers
             return null;
         }
     }
+    /// <summary>
+    /// Base of the Panther packets; the tag names the shape ("cmd", "data" or "res") and is not sent.
+    /// </summary>
     public class MessagePacket
     {
+        public MessagePacket(string tag)
+        {
+        }
     }
 }

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace BrateNex.Library.Helpers
+namespace BrateNex.Connectivity.Helpers
 {
     public static class JsonExtension
     {
@@ -8,7 +8,7 @@ namespace BrateNex.Library.Helpers
         /// Runs Json.NET on a thread-pool thread; parse exceptions surface when the task is
         /// awaited.
         /// </summary>
-        public static async Task<T> ToObjectAsync<T>(string value)
+        public static async Task<T> ToObjectAsync<T>(this string value)
         {
             return await Task.Run(() =>
             {
@@ -16,7 +16,7 @@ namespace BrateNex.Library.Helpers
             });
         }
 
-        public static async Task<string> StringifyAsync(object value)
+        public static async Task<string> StringifyAsync(this object value)
         {
             return await Task.Run(() =>
             {

@@ -6,12 +6,12 @@ namespace BrateNex.Connectivity.USB
     /// <summary>
     /// Serial port service for the ZalbeVex hardware.
     /// </summary>
-    public class ZalbeVexSPS : SerialPortService
+    public class IONConnectSPS : SerialPortService
     {
         /// <summary>
         /// Event that fires when a response is received from the ZalbeVex hardware.
         /// </summary>
-        public event EventHandler<string> ZalbeVexBootloaderReceivedEvent;
+        public event EventHandler<string> IONConnectBootloaderReceivedEvent;
 
         /// <summary>
         /// Connect to the ZalbeVex hardware.
@@ -102,7 +102,7 @@ namespace BrateNex.Connectivity.USB
                 // A multi-byte UTF-8 character split between two reads decodes as replacement
                 // characters.
                 var response = System.Text.Encoding.UTF8.GetString(buffer.ToArray());
-                ZalbeVexBootloaderReceivedEvent?.Invoke(this, response);
+                IONConnectBootloaderReceivedEvent?.Invoke(this, response);
             }
             catch
             {

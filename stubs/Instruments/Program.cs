@@ -1,0 +1,17 @@
+// Stand-in for the instruments the program talks to, which can't be had here. It plays, each on a
+// pseudo-terminal: ttyUSB0, a Modbus RTU bus with two ION Connect boards (addresses 1 and 2);
+// ttyUSB1, a Panther gas detector (JSON packets). Each prints "<name> <pty path>" on start; the
+// launcher (with-instruments) shows them to the program as USB serial ports.
+using Instruments;
+
+var bus = new IonConnectBus(new IonConnectBoard(1, 12345678), new IonConnectBoard(2, 12345679));
+var ion = Pty.Serve(bus.Receive);
+Panther panther = null;
+var pantherPty = Pty.Serve(data => { panther.Receive(System.Text.Encoding.ASCII.GetString(data)); return []; });
+panther = new Panther(text => pantherPty.Write(System.Text.Encoding.ASCII.GetBytes(text)));
+
+Console.WriteLine($"ttyUSB0 {ion.SlavePath}");
+Console.WriteLine($"ttyUSB1 {pantherPty.SlavePath}");
+Console.WriteLine("ready");
+Console.Out.Flush();
+Thread.Sleep(Timeout.Infinite);
