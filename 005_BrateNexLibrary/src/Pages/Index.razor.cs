@@ -5,7 +5,6 @@ using BrateNex.FileStorage;
 using BrateNex.Library.Auth;
 using BrateNex.Library.Dialogs.Common;
 using BrateNex.Library.Models.AppModels;
-using BrateNex.Library.Models.ION;
 using BrateNex.Library.Resources.Languages;
 using BrateNex.Library.Services;
 using BrateNex.Library.Services.ION_Connect;

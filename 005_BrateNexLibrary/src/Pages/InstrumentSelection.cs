@@ -1,6 +1,4 @@
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
-using BrateNex.Library.Components;
-using BrateNex.Library.Components.Connections;
 using BrateNex.Library.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -52,7 +50,7 @@ namespace BrateNex.Library.Pages
                         paper.AddAttribute(13, "class", "btn-instrument-selection-image");
                         // Clicking only tells the service which instrument is active. This page
                         // does no navigation itself.
-                        paper.AddAttribute(14, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => InstrumentSelectorService.SetActiveInstrument(Instrument.Panther)));
+                        paper.AddAttribute(14, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => InstrumentSelectorService.SetActiveInstrument(Instrument.PANTHER)));
                         paper.AddAttribute(15, "b-j59qs7uo1h");
                         paper.AddMarkupContent(16, "<div class=\"panther-image-hover\" b-j59qs7uo1h></div>");
                         paper.CloseElement();
@@ -76,7 +74,7 @@ namespace BrateNex.Library.Pages
                     paper.AddAttribute(24, "b-j59qs7uo1h");
                     paper.OpenElement(25, "button");
                     paper.AddAttribute(26, "class", "btn-instrument-selection-image");
-                    paper.AddAttribute(27, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => InstrumentSelectorService.SetActiveInstrument(Instrument.IonConnect)));
+                    paper.AddAttribute(27, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => InstrumentSelectorService.SetActiveInstrument(Instrument.CONNECTION)));
                     paper.AddAttribute(28, "b-j59qs7uo1h");
                     paper.AddMarkupContent(29, "<div class=\"connection-image-hover\" b-j59qs7uo1h></div>");
                     paper.CloseElement();
@@ -99,7 +97,7 @@ namespace BrateNex.Library.Pages
                         paper.AddAttribute(40, "b-j59qs7uo1h");
                         paper.OpenElement(41, "button");
                         paper.AddAttribute(42, "class", "btn-instrument-selection-image");
-                        paper.AddAttribute(43, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => InstrumentSelectorService.SetActiveInstrument(Instrument.Jalrevo)));
+                        paper.AddAttribute(43, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => InstrumentSelectorService.SetActiveInstrument(Instrument.JALREVO)));
                         paper.AddAttribute(44, "b-j59qs7uo1h");
                         paper.AddMarkupContent(45, "<div class=\"panther-image-hover\" b-j59qs7uo1h></div>");
                         paper.CloseElement();
@@ -124,7 +122,7 @@ namespace BrateNex.Library.Pages
                         paper.AddAttribute(56, "b-j59qs7uo1h");
                         paper.OpenElement(57, "button");
                         paper.AddAttribute(58, "class", "btn-instrument-selection-image");
-                        paper.AddAttribute(59, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => InstrumentSelectorService.SetActiveInstrument(Instrument.SensorModule)));
+                        paper.AddAttribute(59, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => InstrumentSelectorService.SetActiveInstrument(Instrument.JALREVO_SENSORMODULE)));
                         paper.AddAttribute(60, "b-j59qs7uo1h");
                         paper.AddMarkupContent(61, "<div class=\"panther-image-hover\" b-j59qs7uo1h></div>");
                         paper.CloseElement();

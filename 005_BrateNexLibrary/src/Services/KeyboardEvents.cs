@@ -14,5 +14,6 @@ namespace BrateNex.Library.Services
         CTRL_N,
         CTRL_T,
         CTRL_P,
+        F11,
     }
 }

@@ -61,6 +61,11 @@ namespace BrateNex.Library.Services
                 { KeyboardEvent?.Invoke(this, KeyboardEvents.CTRL_P); }
             }
 
+            if (e.Data.KeyCode == SharpHook.Native.KeyCode.VcF11)
+            {
+                KeyboardEvent?.Invoke(this, KeyboardEvents.F11);
+            }
+
         }
     }
 }

@@ -6,7 +6,6 @@ using BrateNex.Library.Auth;
 using BrateNex.Library.Dialogs.ConnectION;
 using BrateNex.Library.Dialogs.Jalrevo;
 using BrateNex.Library.Dialogs.Panther;
-using BrateNex.Library.Extensions;
 using BrateNex.Library.Models.Panther.UI;
 using BrateNex.Library.Resources.Languages;
 using BrateNex.Library.Services;
@@ -72,10 +71,10 @@ namespace BrateNex.Library.Shared
 
             // The auth state can change from outside this component, so the menu re-renders to
             // show the current login or logout link.
-            AuthStateProvider.AuthenticationStateChanged += async (task =>
+            AuthStateProvider.AuthenticationStateChanged += async task =>
             {
                 await InvokeAsync(StateHasChanged);
-            });
+            };
         }
         private void ToggleNavMenu()
         {
@@ -207,20 +206,20 @@ namespace BrateNex.Library.Shared
 
             switch (InstrumentSelectorService.ActiveInstrument)
             {
-                case PantherEnums.Instrument.Panther:
+                case PantherEnums.Instrument.PANTHER:
                     await ShowPantherConnectModal();
                     break;
 
-                case PantherEnums.Instrument.Jalrevo:
+                case PantherEnums.Instrument.JALREVO:
                     await ShowJalrevoConnectModal();
                     break;
 
-                case PantherEnums.Instrument.Connection:
+                case PantherEnums.Instrument.CONNECTION:
                     await ShowConnectionConnectModal();
                     break;
 
                 // The sensor module has no connect dialog and is marked connected at once.
-                case PantherEnums.Instrument.JalrevoSensorModule:
+                case PantherEnums.Instrument.JALREVO_SENSORMODULE:
                     
                     JalrevoSensorModuleConnected = true;
                     break;

@@ -17,6 +17,7 @@ namespace BrateNex.Connectivity.Models.Panther
     {
         Panther_M,
         Panther_Pro,
+        PantherBLE,
         Unknown
     }
 }

@@ -14,13 +14,9 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 
 using BrateNex.Connectivity;
-using BrateNex.Library.Common;
 using MudBlazor;
 using BrateNex.Library.Dialogs.Common;
-using MudBlazor.Components.Chart.Models;
 using BrateNex.ClassLibrary.Common.Dialogs;
-using BrateNex.Connectivity.ConnectION.Common;
-using BrateNex.Connectivity.ConnectION.Common.TCPCommands;
 
 public partial class LoadCalibrationDialog
 {

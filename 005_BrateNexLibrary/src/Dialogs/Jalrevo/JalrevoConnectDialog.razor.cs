@@ -4,7 +4,6 @@ using BrateNex.ClassLibrary.InstrumentModels.Jalrevo.UI;
 using BrateNex.Connectivity.Bluetooth;
 using BrateNex.Connectivity.Services.Jalrevo;
 using BrateNex.Connectivity.Wifi;
-using BrateNex.Database.Auth.Model;
 using BrateNex.Library.Models.Jalrevo;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -647,7 +646,7 @@ public class JalrevoConnectDialog : ComponentBase, IDisposable
     {
         switch (_activeTab)
         {
-            case (int)ConnectionType.BLE:
+            case (int)JALREVO_CONNECTION_TYPE.BLE:
                 if (selectedBLEItem != null)
                 {
                     await connectionManager.BLEManager.ConnectAsync(selectedBLEItem.Device);
@@ -680,7 +679,7 @@ public class JalrevoConnectDialog : ComponentBase, IDisposable
         // is opened and is never refreshed while the tab stays open.
         switch (index)
         {
-            case (int)ConnectionType.Wifi:
+            case (int)JALREVO_CONNECTION_TYPE.WIFI:
 
                 AvailableSignalNames.Clear();
 

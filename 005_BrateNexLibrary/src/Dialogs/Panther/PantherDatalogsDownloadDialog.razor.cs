@@ -1,12 +1,10 @@
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
 using BrateNex.ClassLibrary.InstrumentModels;
-using BrateNex.ClassLibrary.InstrumentModels.Panther.Commands;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
 using Microsoft.AspNetCore.Components.Web;
 using BrateNex.ClassLibrary.Common.Utility;
-using BrateNex.ClassLibrary.Events;
 using BrateNex.Connectivity.Services;
 using Microsoft.Extensions.Localization;
 namespace BrateNex.Library.Dialogs.Panther

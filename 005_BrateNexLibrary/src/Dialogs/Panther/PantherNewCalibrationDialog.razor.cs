@@ -1,5 +1,4 @@
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
-using BrateNex.ClassLibrary.Models;
 using BrateNex.Connectivity.Services;
 using BrateNex.Database;
 using BrateNex.Library.Helpers;
@@ -264,12 +263,12 @@ namespace BrateNex.Library.Dialogs.Panther
         private void SetLeakCal()
         {
             _SpanCalSelected = false;
-            CalibrationModel.PantherCalType = PantherCalType.Leak;
+            CalibrationModel.PantherCalType = PantherCalType.LEAK;
         }
         private void SetSpanCal()
         {
             _SpanCalSelected = true;
-            CalibrationModel.PantherCalType = PantherCalType.Span;
+            CalibrationModel.PantherCalType = PantherCalType.CONCENTRATION;
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ using BrateNex.Library.Dialogs.ConnectION;
 using BrateNex.Library.Models.ConnectION;
 using BrateNex.Library.Resources.Languages;
 using BrateNex.Library.Services;
-using BrateNex.Library.Tables;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Routing;

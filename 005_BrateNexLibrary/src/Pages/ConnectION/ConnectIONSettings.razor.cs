@@ -93,7 +93,7 @@ namespace BrateNex.Library.Pages.ConnectION
 
         private BrateNex.Connectivity.USB.IONConnectSPS _IONConnectSPS = new BrateNex.Connectivity.USB.IONConnectSPS();
         private List<uint> _firmwareDataList = new List<uint>();
-        private BrateNex.ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.MassErase;
+        private BrateNex.ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.INITAL_ACK;
         private uint _firmwareStartAddr = 0x8000000;
         private bool _firmwareComplete = false;
         private int _firmwareListCounter = 0;
@@ -681,8 +681,8 @@ namespace BrateNex.Library.Pages.ConnectION
                 if (result2)
                 {
                     // State, counters and address are all reset before the first byte goes out.
-                    // The reply to that byte must find the machine at MassErase.
-                    _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.MassErase;
+                    // The reply to that byte must find the machine at INITAL_ACK.
+                    _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.INITAL_ACK;
                     _IONConnectSPS.IONConnectBootloaderReceivedEvent += OnFirmwareUpdateDataReceived;
 
                     _firmwareUpdateBusy = true;
@@ -722,12 +722,12 @@ namespace BrateNex.Library.Pages.ConnectION
             {
                 switch (_ProgramState)
                 {
-                    case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.MassErase:
+                    case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.INITAL_ACK:
                         await SendMassEraseCommand();
                         break;
-                    case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.MassEraseSent:
+                    case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.ERASING:
 
-                        _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.EraseComplete;
+                        _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WRITE_MEM_CMD;
                         byte[] bytes = [0xFF, 0xFF, 0x00]; //Erase all pages (always the case)
                         var result = await _IONConnectSPS.WriteBytes(bytes);
 
@@ -738,9 +738,9 @@ namespace BrateNex.Library.Pages.ConnectION
 
                         break;
 
-                    case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.EraseComplete:
-                    case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WriteCommandSent:
-                    case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WriteHighSent:
+                    case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WRITE_MEM_CMD:
+                    case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WRITE_SEND_ADDR:
+                    case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WRITE_SEND_DATA:
                         await SendNextFirmwarePacket();
                         break;
                     default:
@@ -751,7 +751,7 @@ namespace BrateNex.Library.Pages.ConnectION
 
         private async Task SendMassEraseCommand()
         {
-            _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.MassEraseSent;
+            _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.ERASING;
             // The second byte is the bitwise complement of the first: 0x44 ^ 0xFF = 0xBB. The
             // write command 0x31/0xCE follows the same rule.
             byte[] bytes = [0x44, 0xBB];
@@ -766,7 +766,7 @@ namespace BrateNex.Library.Pages.ConnectION
         /// <summary>
         /// Each cycle of three acknowledged steps writes one block: the write command, then the
         /// start address, then up to 64 words of data. After the data is sent, the state returns to
-        /// EraseComplete so the next "y" starts another cycle.
+        /// WRITE_MEM_CMD so the next "y" starts another cycle.
         /// </summary>
         private async Task SendNextFirmwarePacket()
         {
@@ -781,8 +781,8 @@ namespace BrateNex.Library.Pages.ConnectION
 
             switch (_ProgramState)
             {
-                case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.EraseComplete:
-                    _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WriteCommandSent;
+                case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WRITE_MEM_CMD:
+                    _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WRITE_SEND_ADDR;
                     byte[] writeCommandBytes = [0x31, 0xCE];
                     var result2 = await _IONConnectSPS.WriteBytes(writeCommandBytes);
 
@@ -792,8 +792,8 @@ namespace BrateNex.Library.Pages.ConnectION
                     }
 
                     break;
-                case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WriteCommandSent:
-                    _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WriteHighSent;
+                case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WRITE_SEND_ADDR:
+                    _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WRITE_SEND_DATA;
 
                     byte[] startAddressBytes = new byte[5];
 
@@ -816,7 +816,7 @@ namespace BrateNex.Library.Pages.ConnectION
                     }
 
                     break;
-                case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WriteHighSent:
+                case ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WRITE_SEND_DATA:
                     int remainingInput;
                     if (_firmwareDataList.Count - _firmwareListCounter >= 64)
                     {
@@ -871,7 +871,7 @@ namespace BrateNex.Library.Pages.ConnectION
                     // The address moves forward by the bytes just sent. A full block adds 0x100.
                     _firmwareStartAddr += (uint)(len * 4);
 
-                    _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.EraseComplete;
+                    _ProgramState = ClassLibrary.InstrumentModels.ConnectION.FirmwareProgrammingState.WRITE_MEM_CMD;
 
                     var result4 = await _IONConnectSPS.WriteBytes(writeBytes);
                     if (!result4)

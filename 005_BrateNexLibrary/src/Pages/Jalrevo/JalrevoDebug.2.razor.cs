@@ -1,13 +1,8 @@
-using DevExpress.Data;
 using BrateNex.ClassLibrary.InstrumentModels.Jalrevo;
 using BrateNex.ClassLibrary.InstrumentModels.Jalrevo.UI;
-using BrateNex.Connectivity.Helpers.Binary;
-using BrateNex.Connectivity.Services.Common;
 using BrateNex.Connectivity.Services.Jalrevo;
 using BrateNex.Database;
 using BrateNex.FileStorage;
-using BrateNex.Library.Components.DataFolders;
-using BrateNex.Library.Components.Dialogs;
 using BrateNex.Library.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;

@@ -1,11 +1,8 @@
-using BrateNex.Connectivity.FTDIUSB;
 using BrateNex.ClassLibrary.InstrumentModels.Jalrevo;
-using BrateNex.ClassLibrary.Utilities;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using BrateNex.ClassLibrary.InstrumentModels.Jalrevo.UI;
 using System.Text.Json;
-using CommunityToolkit.Maui.Core.Primitives;
 
 namespace BrateNex.Library.Pages.Jalrevo;
 

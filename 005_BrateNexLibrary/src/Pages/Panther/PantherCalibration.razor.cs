@@ -1,5 +1,6 @@
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
-using BrateNex.ClassLibrary.InstrumentModels.Panther.PantherEnums;
+using static BrateNex.ClassLibrary.InstrumentModels.Panther.PantherEnums;
+using BrateNex.Connectivity.Helpers;
 using static BrateNex.Connectivity.Helpers.PacketTypes;
 using BrateNex.Connectivity.Services;
 using BrateNex.Database;
@@ -269,7 +270,7 @@ public partial class PantherCalibration : ComponentBase, IDisposable
                     // Span fields appear for span calibrations and for the factory calibration.
                     // The leak block below uses the same rule, so the factory calibration shows
                     // both blocks.
-                    if(CalibrationInfo?.CalType == PantherCalType.Span || CalibrationInfo?.IsFactory == true )
+                    if(CalibrationInfo?.CalType == PantherCalType.CONCENTRATION || CalibrationInfo?.IsFactory == true )
                     {
                         __builder4.OpenComponent<global::MudBlazor.MudListItem<BrateNex.ClassLibrary.InstrumentModels.Panther.PantherCalibrationInfoModel>>(133);
                         __builder4.AddAttribute(134, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
@@ -341,7 +342,7 @@ public partial class PantherCalibration : ComponentBase, IDisposable
                         ));
                         __builder4.CloseComponent();
                     }
-                    if(CalibrationInfo?.CalType == PantherCalType.Leak || CalibrationInfo?.IsFactory == true )
+                    if(CalibrationInfo?.CalType == PantherCalType.LEAK || CalibrationInfo?.IsFactory == true )
                     {
                         __builder4.OpenComponent<global::MudBlazor.MudListItem<BrateNex.ClassLibrary.InstrumentModels.Panther.PantherCalibrationInfoModel>>(190);
                         __builder4.AddAttribute(191, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
@@ -476,7 +477,7 @@ public partial class PantherCalibration : ComponentBase, IDisposable
                     __builder4.CloseComponent();
                     // The second column follows the same span, leak and factory rule as the first,
                     // so the two columns always show matching sections.
-                    if(CalibrationInfo?.CalType == PantherCalType.Span || CalibrationInfo?.IsFactory == true )
+                    if(CalibrationInfo?.CalType == PantherCalType.CONCENTRATION || CalibrationInfo?.IsFactory == true )
                     {
                         __builder4.OpenComponent<global::MudBlazor.MudListItem<BrateNex.ClassLibrary.InstrumentModels.Panther.PantherCalibrationInfoModel>>(294);
                         __builder4.AddAttribute(295, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
@@ -548,7 +549,7 @@ public partial class PantherCalibration : ComponentBase, IDisposable
                         ));
                         __builder4.CloseComponent();
                     }
-                    if(CalibrationInfo?.CalType == PantherCalType.Leak || CalibrationInfo?.IsFactory == true )
+                    if(CalibrationInfo?.CalType == PantherCalType.LEAK || CalibrationInfo?.IsFactory == true )
                     {
                         __builder4.OpenComponent<global::MudBlazor.MudListItem<BrateNex.ClassLibrary.InstrumentModels.Panther.PantherCalibrationInfoModel>>(351);
                         __builder4.AddAttribute(352, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
@@ -732,13 +733,13 @@ public partial class PantherCalibration : ComponentBase, IDisposable
                     CalGas = selectedVal.GastableEntry,
                     CalibrationName = selectedVal.CalName,
                     Operator = selectedVal.Operator,
-                    Units = selectedVal.PantherCalType == PantherCalType.Leak ? "cc/s" : "ppm",
+                    Units = selectedVal.PantherCalType == PantherCalType.LEAK ? "cc/s" : "ppm",
                     CalType = selectedVal.PantherCalType.ToString(),
                     PendingCal = true,
                     CalibrationDate = DateTime.Now.ToString("d", ionCulture),
                     CalibrationRemindDate = DateTime.Now.ToString("d", ionCulture),
-                    Span1 = selectedVal.PantherCalType == PantherCalType.Span ? selectedVal.SpanConcentration.Value : 0,
-                    LeakRate = selectedVal.PantherCalType == PantherCalType.Leak ? selectedVal.SpanConcentration.Value : 0,
+                    Span1 = selectedVal.PantherCalType == PantherCalType.CONCENTRATION ? selectedVal.SpanConcentration.Value : 0,
+                    LeakRate = selectedVal.PantherCalType == PantherCalType.LEAK ? selectedVal.SpanConcentration.Value : 0,
                 };
 
                 // Starts the transfer. The remaining chunks are driven by instrument replies in
@@ -1011,7 +1012,7 @@ public partial class PantherCalibration : ComponentBase, IDisposable
                     // including null, is shown as a span calibration.
                     if (dbCal.CalType == "LEAK")
                     {
-                        CalibrationInfo.CalType = PantherCalType.Leak;
+                        CalibrationInfo.CalType = PantherCalType.LEAK;
                         CalibrationInfo.LeakPressure = Math.Round(dbCal.Pressure, 2);
                         CalibrationInfo.LeakRate = dbCal.LeakRate;
                         CalibrationInfo.LeakResponse = Math.Round(dbCal.Span1Resp, 2);
@@ -1021,7 +1022,7 @@ public partial class PantherCalibration : ComponentBase, IDisposable
                     }
                     else
                     {
-                        CalibrationInfo.CalType = PantherCalType.Span;
+                        CalibrationInfo.CalType = PantherCalType.CONCENTRATION;
                         CalibrationInfo.SpanConcentration = dbCal.Span1;
                         CalibrationInfo.SpanResponse = Math.Round(dbCal.Span1Resp, 2);
                         CalibrationInfo.SpanReading = Math.Round(dbCal.Span1Val, 2);

@@ -16,8 +16,6 @@ using MudBlazor;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
-using BrateNex.ClassLibrary.InstrumentModels.IBZ;
-using BrateNex.Library.Models.IBZ.UI;
 using DevExpress.Blazor;
 using System.Linq.Expressions;
 using BrateNex.ClassLibrary.Common.Utility;

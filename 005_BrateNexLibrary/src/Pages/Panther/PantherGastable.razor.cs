@@ -12,6 +12,7 @@ using Microsoft.Extensions.Localization;
 using MudBlazor;
 using System.Data;
 using System.Globalization;
+using BrateNex.Connectivity.Helpers;
 using static BrateNex.Connectivity.Helpers.PacketTypes;
 using BrateNex.Connectivity.Services;
 using BrateNex.Database;

@@ -1,5 +1,6 @@
 using BrateNex.ClassLibrary.Common.UI_Helpers;
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
+using BrateNex.Connectivity.Helpers;
 using static BrateNex.Connectivity.Helpers.PacketTypes;
 using BrateNex.Connectivity.Models.Panther;
 using BrateNex.Connectivity.Services;

@@ -110,23 +110,23 @@ namespace BrateNex.Library.Pages.Panther
         private string GetPantherFactoryCalStyle(PantherSummaryModel model)
         {
             // Runs during rendering, twice per row (once for the date cell and once for the expiry
-            // cell), and sets FactCalStatus as a side effect. Failed means more than one year has
+            // cell), and sets FactCalStatus as a side effect. EXPIRED means more than one year has
             // passed since calibration.
             if (model.FactoryCalDate.AddYears(1) < DateTime.Now)
             {
-                model.FactCalStatus = CalStatus.Failed;
+                model.FactCalStatus = CalStatus.EXPIRED;
                 return pantherFailCellStyle;
             }
             else if (model.FactoryCalDate.AddMonths(11) <= DateTime.Now && model.FactoryCalDate.AddMonths(11) >= DateTime.Now.AddMonths(-1))
             {
                 // Reached in the last month before expiry. A device calibrated 15/01/2024 turns
                 // amber on 15/12/2024 and red after 15/01/2025.
-                model.FactCalStatus = CalStatus.Warning;
+                model.FactCalStatus = CalStatus.REMINDER;
                 return pantherWarningCellStyle;
             }
             else if (model.FactoryCalDate.AddYears(1) >= DateTime.Now)
             {
-                model.FactCalStatus = CalStatus.Passed;
+                model.FactCalStatus = CalStatus.VALID;
                 return pantherPassCellStyle;
             }           
 

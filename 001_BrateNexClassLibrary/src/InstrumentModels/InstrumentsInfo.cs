@@ -1,0 +1,9 @@
+namespace BrateNex.ClassLibrary.InstrumentModels
+{
+    /// <summary>
+    /// The instrument registration that InstrumentRegistrationWebService posts.
+    /// </summary>
+    public class InstrumentsInfo
+    {
+    }
+}
