@@ -30,6 +30,7 @@ namespace CommunityToolkit.Maui.Storage
                 Directory.CreateDirectory(folder);
                 var path = Path.Combine(folder, Path.GetFileName(fileName));
                 await using var file = File.Create(path);
+                if (stream.CanSeek) stream.Position = 0;
                 await stream.CopyToAsync(file, cancellationToken);
                 return new FileSaverResult(path, null);
             }

@@ -36,14 +36,36 @@ namespace SharpHook
 
     public class TaskPoolGlobalHook : IDisposable
     {
+        // One reader for the process: every running hook hears each line.
+        static readonly object gate = new();
+        static Task<string> pendingLine;
+
         public bool IsDisposed { get; private set; }
 
         public event EventHandler<KeyboardHookEventArgs> KeyPressed;
 
+        static Task<string> NextLine()
+        {
+            lock (gate)
+                return pendingLine ??= Task.Run(() => Console.In.ReadLine());
+        }
+
+        static void LineTaken(Task<string> line)
+        {
+            lock (gate)
+                if (pendingLine == line) pendingLine = null;
+        }
+
         public async Task RunAsync()
         {
-            while (!IsDisposed && await Console.In.ReadLineAsync() is { } line)
+            while (!IsDisposed)
             {
+                var next = NextLine();
+                var line = await next;
+                // Let every hook waiting on this line see it before the next read starts.
+                await Task.Yield();
+                LineTaken(next);
+                if (line == null) return;
                 var mask = ModifierMask.None;
                 var key = line.Trim();
                 if (key.StartsWith("Ctrl+", StringComparison.OrdinalIgnoreCase))

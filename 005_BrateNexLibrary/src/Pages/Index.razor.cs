@@ -215,6 +215,9 @@ namespace BrateNex.Library.Pages
 
             await CheckPackageUpdates(authStateProvider.IsTestMode());
 
+            // A sign-in during the checks can replace this page; a replaced page must not listen for keys.
+            if (disposed)
+                return;
             KeyboardWatcherService.SubscribeToKeys();
             KeyboardWatcherService.KeyboardEvent += OnKeyboardEvent;
 
@@ -418,8 +421,11 @@ namespace BrateNex.Library.Pages
             }
         }
 
+        private bool disposed;
+
         void IDisposable.Dispose()
         {
+            disposed = true;
             KeyboardWatcherService.KeyboardEvent -= OnKeyboardEvent;
             KeyboardWatcherService.UnsubscribeFromKeys();
         }
