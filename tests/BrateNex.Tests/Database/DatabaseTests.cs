@@ -54,10 +54,10 @@ public class DatabaseTests
     [Fact]
     public async Task GastableLatestVersion()
     {
-        await Repo.PantherGastable.UpsertAsync(new PantherGastableDbModel { Version = 1.5, FileName = "g15", GasTableFile = new byte[] { 1, 2 } });
-        await Repo.PantherGastable.UpsertAsync(new PantherGastableDbModel { Version = 2.25, FileName = "g225" });
-        Assert.True(await Repo.PantherGastable.GetLatestVersionAsync() >= 2.25);
-        Assert.Equal(new byte[] { 1, 2 }, (await Repo.PantherGastable.GetAsync(1.5)).GasTableFile);
+        await Repo.PantherGastable.UpsertAsync(new PantherGastableDbModel { Version = 0.25, FileName = "g025", GasTableFile = new byte[] { 1, 2 } });
+        await Repo.PantherGastable.UpsertAsync(new PantherGastableDbModel { Version = 0.5, FileName = "g05" });
+        Assert.True(await Repo.PantherGastable.GetLatestVersionAsync() >= 0.5);
+        Assert.Equal(new byte[] { 1, 2 }, (await Repo.PantherGastable.GetAsync(0.25)).GasTableFile);
     }
 
     [Fact]
