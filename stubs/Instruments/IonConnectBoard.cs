@@ -15,9 +15,17 @@ public class IonConnectBus
 
     public IonConnectBoard Board(byte address) => boards.First(b => b.Address == address);
 
+    /// <summary>The board's bootloader, which a lone 0x7F wakes.</summary>
+    public IonConnectBootloader Bootloader { get; } = new();
+
     /// <summary>Takes bytes from the line and returns the reply to a whole request, if any.</summary>
     public byte[] Receive(byte[] data)
     {
+        if (Bootloader.Active || (data.Length == 1 && data[0] == 0x7F && pending.Count == 0))
+        {
+            var answer = Bootloader.Receive(data);
+            if (answer != null) return answer;
+        }
         // A pause on the line starts a new frame.
         if (DateTime.UtcNow - lastByte > TimeSpan.FromMilliseconds(50)) pending.Clear();
         lastByte = DateTime.UtcNow;
@@ -139,5 +147,74 @@ public class IonConnectBoard
         if (start <= OperationModeRegister && OperationModeRegister < start + count && registers[OperationModeRegister] == 0)
             Address = (byte)registers[SlaveRegister];
         return request[..6];
+    }
+}
+
+/// <summary>
+/// The STM32-style bootloader exchange the firmware update runs: 0x7F, erase (44 BB, then FF FF 00),
+/// then blocks of write command (31 CE), start address (4 bytes and XOR) and data (count-1, bytes,
+/// XOR), each acknowledged with 0x79. It keeps the written image.
+/// </summary>
+public class IonConnectBootloader
+{
+    const byte Ack = 0x79, Nack = 0x1F;
+    enum Step { Command, EraseParameters, Address, Data }
+    Step step;
+    uint address;
+    readonly List<byte> pending = new();
+
+    public bool Active { get; private set; }
+    public SortedDictionary<uint, byte> Image { get; } = new();
+    public bool Erased { get; private set; }
+
+    /// <summary>The reply, or null when the bytes are not the bootloader's (it then goes quiet).</summary>
+    public byte[] Receive(byte[] data)
+    {
+        pending.AddRange(data);
+        if (!Active)
+        {
+            pending.Clear();
+            Active = true;
+            step = Step.Command;
+            return [Ack];
+        }
+        switch (step)
+        {
+            case Step.Command:
+                if (pending.Count < 2) return [];
+                var command = (pending[0], pending[1]);
+                pending.Clear();
+                if (command == (0x44, 0xBB)) { step = Step.EraseParameters; return [Ack]; }
+                if (command == (0x31, 0xCE)) { step = Step.Address; return [Ack]; }
+                Active = false;
+                return null;
+            case Step.EraseParameters:
+                if (pending.Count < 3) return [];
+                pending.Clear();
+                Image.Clear();
+                Erased = true;
+                step = Step.Command;
+                return [Ack];
+            case Step.Address:
+                if (pending.Count < 5) return [];
+                var bytes = pending.Take(5).ToArray();
+                pending.Clear();
+                step = Step.Command;
+                if ((byte)(bytes[0] ^ bytes[1] ^ bytes[2] ^ bytes[3]) != bytes[4]) return [Nack];
+                address = (uint)((bytes[0] << 24) | (bytes[1] << 16) | (bytes[2] << 8) | bytes[3]);
+                step = Step.Data;
+                return [Ack];
+            default:
+                int count = pending[0] + 1;
+                if (pending.Count < count + 2) return [];
+                var block = pending.Take(count + 2).ToArray();
+                pending.Clear();
+                step = Step.Command;
+                byte check = 0;
+                foreach (var b in block[..^1]) check ^= b;
+                if (check != block[^1]) return [Nack];
+                for (int i = 0; i < count; i++) Image[address + (uint)i] = block[1 + i];
+                return [Ack];
+        }
     }
 }
