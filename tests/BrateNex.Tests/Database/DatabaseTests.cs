@@ -9,6 +9,7 @@ using Microsoft.Data.Sqlite;
 
 namespace BrateNex.Tests.Database;
 
+[Collection("AppData")]
 public class DatabaseTests
 {
     static readonly SQLCytaRenRepo Repo = new(PathDB.GetPath("IonDatabaseEn.db"));

@@ -5,7 +5,7 @@ using BrateNex.FileStorage;
 
 namespace BrateNex.Tests.FileStorage;
 
-[Collection("AppSettings")]
+[Collection("AppData")]
 public class FileStorageTests
 {
     readonly FileService files = new();

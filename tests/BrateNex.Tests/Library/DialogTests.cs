@@ -8,7 +8,7 @@ using MudBlazor;
 
 namespace BrateNex.Tests.Library;
 
-[Collection("AppSettings")]
+[Collection("AppData")]
 public class DialogTests
 {
     [Fact]

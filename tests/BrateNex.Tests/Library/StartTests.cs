@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace BrateNex.Tests.Library;
 
-[Collection("AppSettings")]
+[Collection("AppData")]
 public class StartTests
 {
     [Fact]

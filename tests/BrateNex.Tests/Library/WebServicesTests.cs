@@ -9,7 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace BrateNex.Tests.Library;
 
-[Collection("AppSettings")]
+[Collection("AppData")]
 public class WebServicesTests
 {
     static IServiceScope Program(string baseAddress)
