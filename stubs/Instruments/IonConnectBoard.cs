@@ -21,14 +21,14 @@ public class IonConnectBus
     /// <summary>Takes bytes from the line and returns the reply to a whole request, if any.</summary>
     public byte[] Receive(byte[] data)
     {
+        // A pause on the line starts a new frame.
+        if (DateTime.UtcNow - lastByte > TimeSpan.FromMilliseconds(50)) pending.Clear();
+        lastByte = DateTime.UtcNow;
         if (Bootloader.Active || (data.Length == 1 && data[0] == 0x7F && pending.Count == 0))
         {
             var answer = Bootloader.Receive(data);
             if (answer != null) return answer;
         }
-        // A pause on the line starts a new frame.
-        if (DateTime.UtcNow - lastByte > TimeSpan.FromMilliseconds(50)) pending.Clear();
-        lastByte = DateTime.UtcNow;
         pending.AddRange(data);
         while (pending.Count >= 8)
         {
@@ -88,7 +88,7 @@ public class IonConnectBoard
         SetFloat(0x11, 50f);                 // alarm threshold
         registers[0x14] = 1;                 // LED
         registers[SlaveRegister] = address;
-        registers[0x16] = 9600;              // baud
+        registers[0x16] = 1;                 // baud code: 9600
         registers[0x17] = 0x40;              // I2C address
         registers[0x18] = 2;                 // parity (even)
         registers[0x19] = 1;                 // stop bits
@@ -125,7 +125,8 @@ public class IonConnectBoard
         SetFloat(0x42, 0.016f);
         SetFloat(0x44, ppb * 2);
         registers[0x46] = (ushort)(ppb * 8);
-        registers[0x47] = 1;                             // working status
+        // Working status: 3 PID unpowered, 4 alarm active (PPB over the ppm threshold), else 0 normal.
+        registers[0x47] = (ushort)(registers[0x50] == 0 ? 3 : ppb / 1000 >= Float(0x11) ? 4 : 0);
     }
 
     public byte[] Handle(byte[] request)

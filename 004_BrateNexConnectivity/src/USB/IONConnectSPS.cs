@@ -65,7 +65,7 @@ namespace BrateNex.Connectivity.USB
         {
             var isSerialOpen = CheckPortIsOpen();
 
-            if (isSerialOpen == SerialPortCallback.SUCCESS)
+            if (isSerialOpen == SerialPortCallback.SERIAL_PORT_CONNECTED)
             {
                 try
                 {

@@ -10,7 +10,6 @@ namespace BrateNex.Connectivity.USB
         MESSAGE_NULL,
         SERIAL_PORT_DISCONNECTED,
         SERIAL_PORT_NULL,
-        CRC_FAIL,
-        SUCCESS
+        CRC_FAIL
     }
 }
