@@ -65,9 +65,12 @@ namespace DevExpress.Blazor
 
         ChartCanvas canvas;
 
-        public void RefreshData() => canvas?.Refresh();
+        /// <summary>Draws again, with the series the chart's content now declares.</summary>
+        public void RefreshData() => InvokeAsync(StateHasChanged);
 
-        public Task RedrawAsync() => canvas?.Refresh() ?? Task.CompletedTask;
+        public Task RedrawAsync() => InvokeAsync(StateHasChanged);
+
+        internal void RefreshCanvas() => canvas?.Refresh();
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -175,7 +178,7 @@ namespace DevExpress.Blazor
         protected override void OnParametersSet()
         {
             Chart?.Register(this);
-            Chart?.RefreshData();
+            Chart?.RefreshCanvas();
         }
 
         public IReadOnlyList<(double X, double Y)> Points(object chartData)

@@ -76,7 +76,14 @@ namespace DevExpress.Export.Xl
 
         public static XlColor FromTheme(XlThemeColor themeColor, double tint) => new()
         {
-            Color = XLColor.FromTheme((XLThemeColor)Enum.Parse(typeof(XLThemeColor), themeColor.ToString()), tint),
+            Color = XLColor.FromTheme(themeColor switch
+            {
+                XlThemeColor.Dark1 => XLThemeColor.Text1,
+                XlThemeColor.Light1 => XLThemeColor.Background1,
+                XlThemeColor.Dark2 => XLThemeColor.Text2,
+                XlThemeColor.Light2 => XLThemeColor.Background2,
+                _ => Enum.Parse<XLThemeColor>(themeColor.ToString()),
+            }, tint),
         };
     }
 

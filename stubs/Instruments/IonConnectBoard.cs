@@ -92,7 +92,7 @@ public class IonConnectBoard
         registers[0x17] = 0x40;              // I2C address
         registers[0x18] = 2;                 // parity (even)
         registers[0x19] = 1;                 // stop bits
-        SetUInt(0x1C, 1012024);              // calibration date
+        SetUInt(0x1C, 20240601);             // calibration date yyyyMMdd
         SetFloat(0x1E, 1.0f);
         SetFloat(0x22, 100f);
         SetFloat(0x24, 250f);
