@@ -6,12 +6,10 @@ using Instruments;
 
 var bus = new IonConnectBus(new IonConnectBoard(1, 12345678), new IonConnectBoard(2, 12345679));
 var ion = Pty.Serve(bus.Receive);
-Panther panther = null;
-var pantherPty = Pty.Serve(data => { panther.Receive(System.Text.Encoding.ASCII.GetString(data)); return []; });
-panther = new Panther(text => pantherPty.Write(System.Text.Encoding.ASCII.GetBytes(text)));
+var panther = new Panther("/dev/ttyUSB1");
 
 Console.WriteLine($"ttyUSB0 {ion.SlavePath}");
-Console.WriteLine($"ttyUSB1 {pantherPty.SlavePath}");
+Console.WriteLine($"ttyUSB1 {panther.SlavePath}");
 Console.WriteLine("ready");
 Console.Out.Flush();
 Thread.Sleep(Timeout.Infinite);

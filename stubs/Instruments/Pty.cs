@@ -62,7 +62,13 @@ public sealed class Pty : IDisposable
 
     public void Write(byte[] data) => write(fd, data, data.Length);
 
-    public void Dispose() => close(fd);
+    bool disposed;
+
+    public void Dispose()
+    {
+        disposed = true;
+        close(fd);
+    }
 
     /// <summary>
     /// Opens a pty and answers what arrives on it with handle's reply, on a background thread.
@@ -72,7 +78,7 @@ public sealed class Pty : IDisposable
         var pty = new Pty();
         new Thread(() =>
         {
-            while (true)
+            while (!pty.disposed)
             {
                 var data = pty.Read(100);
                 if (data.Length == 0) continue;
