@@ -153,6 +153,7 @@ public class Panther
         switch (cmd)
         {
             case "GetCircuitBoard" when data == "WHORU?":
+                identitySent = false;
                 Data("GetCircuitBoard", SerialNumber);
                 break;
             case "GetClientCommand" when isResponse:
