@@ -1,0 +1,74 @@
+using BrateNex.ClassLibrary.InstrumentModels.Panther;
+using BrateNex.Connectivity.Models.Panther;
+using BrateNex.Connectivity.Services;
+using BrateNex.FileStorage;
+using BrateNex.Library.Shared;
+using BrateNex.Library.Services;
+using AppContext = BrateNex.Tests.Library.AppContext;
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace BrateNex.Tests.Connectivity;
+
+[Collection("Instruments")]
+public class PantherSessionTests
+{
+    static async Task<(AppContext ctx, IConnectionManager manager)> ConnectAndSync()
+    {
+        var ctx = new AppContext();
+        var manager = ctx.Services.GetRequiredService<IConnectionManager>();
+        var sps = manager.SerialPortManager.PantherSPS;
+        var found = new TaskCompletionSource<Tuple<string, string>>();
+        sps.PantherDiscoveredEvent += (_, port) => found.TrySetResult(port);
+        var synced = new TaskCompletionSource<PantherConnectionData>();
+        manager.PantherSyncedEvent += (_, panther) => synced.TrySetResult(panther);
+        await sps.FindPantherCOMPort();
+        var (serial, port) = await found.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        await sps.ConnectToPanther(port, serial);
+        await synced.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        return (ctx, manager);
+    }
+
+    [Fact]
+    public async Task ConnectSyncsAndDownloadsADatalog()
+    {
+        var (ctx, manager) = await ConnectAndSync();
+        await using var _ = ctx;
+        var panther = manager.ConnectedPanther;
+        Assert.Equal("PA100234", panther.SerialNo);
+        var files = ctx.Services.GetRequiredService<IFileService>().PantherStorageHelper;
+        Assert.Equal("Default", (await files.LoadPantherSettings("PA100234")).ConfigName);
+        Assert.Contains("Operator 1", await files.LoadPantherOperators("PA100234"));
+        Assert.Contains("Zone A", await files.LoadPantherWorkObjs("PA100234"));
+
+        var first = panther.AvailableDatalogs.First(d => d.StartTime == "01/12/2026 09:00:00");
+        var downloaded = new TaskCompletionSource();
+        manager.PantherDatalogDownloader.PantherDatalogsDownloadedEvent += (_, _) => downloaded.TrySetResult();
+        await manager.PantherDatalogDownloader.DownloadPantherDatalogs([new PantherAvailableDatalogGridModel { StartTime = first.StartTime }], false);
+        await downloaded.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        var readings = await files.LoadPantherDatalog("PA100234", first.StartTime);
+        Assert.Equal(120, readings.Count);
+        Assert.Equal("01/12/2026 09:00:10", readings[1].TimeStamp);
+        Assert.DoesNotContain(panther.AvailableDatalogs, d => d.StartTime == first.StartTime);
+        await ((ConnectionManager)manager).DisconnectFromActivePantherAsync();
+    }
+
+    [Fact]
+    public async Task NavMenuShowsPantherPagesAfterConnectingAndInstrumentSelectionAfterDisconnect()
+    {
+        await using var ctx = new AppContext();
+        var menu = ctx.Render<NavMenu>();
+        await menu.InvokeAsync(() => ctx.Services.GetRequiredService<IInstrumentSelectionService>().SetActiveInstrument(PantherEnums.Instrument.PANTHER));
+        ctx.Dialogs.WaitForAssertion(() => Assert.Contains("PA100234", ctx.Dialogs.Markup), TimeSpan.FromSeconds(15));
+        await ctx.Dialogs.FindAll("td").First(td => td.TextContent.Contains("PA100234")).ClickAsync(new());
+        _ = ctx.Dialogs.FindAll("button").Single(b => b.TextContent.Trim() == "Connect").ClickAsync(new());
+        menu.WaitForAssertion(() => Assert.Contains("/panthersettings", menu.Markup), TimeSpan.FromSeconds(30));
+        Assert.Contains("Panther - PA100234", menu.Markup);
+
+        var manager = (ConnectionManager)ctx.Services.GetRequiredService<IConnectionManager>();
+        await manager.DisconnectFromActivePantherAsync();
+        menu.WaitForAssertion(() => Assert.DoesNotContain("/panthersettings", menu.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("href=\"/instrumentselection\"", menu.Markup);
+        Assert.EndsWith("/instrumentselection", ctx.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+    }
+}
