@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace BrateNex.Tests.Library;
 
+[Collection("AppData")]
 public class JalrevoTests
 {
     [Fact]

@@ -36,8 +36,11 @@ public class StartTests
         await main.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Save").ClickAsync(new());
 
         var tiles = ctx.Render<InstrumentSelection>();
-        tiles.WaitForAssertion(() => Assert.Contains("Panther", tiles.Markup), TimeSpan.FromSeconds(10));
-        Assert.Contains("Sensor Module", tiles.Markup);
+        tiles.WaitForAssertion(() =>
+        {
+            Assert.Contains("Panther", tiles.Markup);
+            Assert.Contains("Sensor Module", tiles.Markup);
+        }, TimeSpan.FromSeconds(10));
         Assert.Equal("<TEST_MODE_CODE>", (await settings.LoadAppSettings()).TestMode);
     }
 
