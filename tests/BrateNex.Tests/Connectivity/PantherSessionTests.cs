@@ -71,4 +71,17 @@ public class PantherSessionTests
         Assert.Contains("href=\"/instrumentselection\"", menu.Markup);
         Assert.EndsWith("/instrumentselection", ctx.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
     }
+
+    [Fact]
+    public async Task SettingsPageSendsTheSettingsInChunksToTheEnd()
+    {
+        var (ctx, manager) = await ConnectAndSync();
+        await using var _ = ctx;
+        var snackbars = ctx.Render<MudBlazor.MudSnackbarProvider>();
+        var page = ctx.Render<BrateNex.Library.Pages.Panther.PantherSettings>();
+        page.WaitForAssertion(() => Assert.Contains("Update Panther", page.Markup), TimeSpan.FromSeconds(10));
+        await page.FindAll("button, div, span").Last(e => e.TextContent.Trim() == "Update Panther").ClickAsync(new());
+        snackbars.WaitForAssertion(() => Assert.Contains("Config sent", snackbars.Markup), TimeSpan.FromSeconds(20));
+        await ((ConnectionManager)manager).DisconnectFromActivePantherAsync();
+    }
 }
