@@ -84,4 +84,40 @@ public class PantherSessionTests
         snackbars.WaitForAssertion(() => Assert.Contains("Config sent", snackbars.Markup), TimeSpan.FromSeconds(20));
         await ((ConnectionManager)manager).DisconnectFromActivePantherAsync();
     }
+
+    [Fact]
+    public async Task FirmwarePageRebootsIntoTheBootloaderAndSendsTheFirmware()
+    {
+        var (ctx, manager) = await ConnectAndSync();
+        await using var _ = ctx;
+        var words = Enumerable.Range(0, 150).SelectMany(i => BitConverter.GetBytes(0x08001000u + (uint)i)).ToArray();
+        await ctx.Services.GetRequiredService<IFileService>().PantherStorageHelper.SaveFirmwareFile(words, "2.9");
+        var page = ctx.Render<BrateNex.Library.Pages.Panther.PantherFirmware>();
+        var version = ctx.Services.GetRequiredService<IFileService>().PantherStorageHelper.GetFirmwareVersions().Max();
+        await page.FindAll("div, button, span").Last(e => e.TextContent.Trim() == "Write firmware").ClickAsync(new());
+
+        // The page polls for the rebooted Panther every 10 s, then sends the firmware in 64-word packets.
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("100%", page.Markup);
+            Assert.False(manager.PantherFirmwareUpdateBusy);
+        }, TimeSpan.FromSeconds(60));
+
+        var sps = manager.SerialPortManager.PantherSPS;
+        var identity = new TaskCompletionSource<PantherMetaData>();
+        sps.PantherConnectedUSBEvent += (_, meta) => identity.TrySetResult(meta);
+        // After the update the Panther restarts out of its bootloader.
+        var back = false;
+        for (int i = 0; i < 10 && !back; i++)
+        {
+            await Task.Delay(500);
+            back = await sps.CheckCOMPort();
+        }
+        Assert.True(back);
+        await sps.ConnectToPanther(sps.ActiveCOMPort, "PA100234");
+        var meta = await identity.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal(version, meta.FirmwareVersion);
+        Assert.Equal("false", meta.InBootloaderMode);
+        await ((ConnectionManager)manager).DisconnectFromActivePantherAsync();
+    }
 }
