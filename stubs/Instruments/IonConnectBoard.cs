@@ -13,8 +13,6 @@ public class IonConnectBus
 
     public IonConnectBus(params IonConnectBoard[] boards) => this.boards = boards.ToList();
 
-    public IonConnectBoard Board(byte address) => boards.First(b => b.Address == address);
-
     /// <summary>The board's bootloader, which a lone 0x7F wakes.</summary>
     public IonConnectBootloader Bootloader { get; } = new();
 
@@ -99,9 +97,7 @@ public class IonConnectBoard
         registers[0x50] = 1;                 // PID supply on
     }
 
-    public ushort this[int register] => registers[register];
-
-    public float Float(int register) => BitConverter.UInt32BitsToSingle(((uint)registers[register] << 16) | registers[register + 1]);
+    float Float(int register) => BitConverter.UInt32BitsToSingle(((uint)registers[register] << 16) | registers[register + 1]);
 
     void SetUInt(int register, uint value)
     {
