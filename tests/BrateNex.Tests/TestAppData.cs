@@ -13,5 +13,7 @@ static class TestAppData
         Folder = Directory.CreateTempSubdirectory("bratenex-tests-").FullName;
         Environment.SetEnvironmentVariable("BRATENEX_APPDATA", Folder);
         Environment.SetEnvironmentVariable("BRATENEX_EXPORTS", Exports);
+        // The keyboard stand-in reads key chords from standard input; tests type their own.
+        Console.SetIn(TextReader.Null);
     }
 }
