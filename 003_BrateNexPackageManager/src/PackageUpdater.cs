@@ -113,6 +113,7 @@ namespace BrateNex.PackageManager
                 switch (platform)
                 {
                     case SoftwarePlatform.QUADEREN:
+                    case SoftwarePlatform.WebApp:
                         TargetUri = "https://updates.example/web/QUADERENInstaller/QUADEREN_";
                         break;
                     case SoftwarePlatform.IONPRODUCTION:

@@ -1,5 +1,7 @@
 // Stand-in for the Windows package installer (Windows.Management.Deployment), a part of the OS host:
-// it fetches the package at the URI it is given into the temp folder and reports the result.
+// it fetches the package at the URI it is given into the temp folder and reports the result. The start
+// points BaseAddress at the web services setting, so the maker's hosts are reached there, as by the
+// program's own HTTP clients.
 namespace Windows.Management.Deployment
 {
     [Flags]
@@ -13,14 +15,17 @@ namespace Windows.Management.Deployment
 
     public class PackageManager
     {
+        public static Uri BaseAddress { get; set; }
+
         public async Task<DeploymentResult> AddPackageAsync(Uri packageUri, IEnumerable<Uri> dependencyPackageUris, DeploymentOptions deploymentOptions)
         {
             try
             {
                 using var client = new HttpClient();
-                var bytes = await client.GetByteArrayAsync(packageUri);
+                var bytes = await client.GetByteArrayAsync(BaseAddress == null ? packageUri : new Uri(BaseAddress, packageUri.PathAndQuery));
                 var path = Path.Combine(Path.GetTempPath(), Path.GetFileName(packageUri.LocalPath));
                 await File.WriteAllBytesAsync(path, bytes);
+                Console.WriteLine($"Package installer stand-in: installed {path}");
                 return new DeploymentResult { IsRegistered = true };
             }
             catch (Exception ex)

@@ -361,6 +361,8 @@ namespace BrateNex.Library.Pages
                             var authStateProvider = (ICustomAuthStateProvider)AuthStateProvider;
                             authStateProvider.Logout();
                             await authStateProvider.LogInAsync();
+                            if (disposed)
+                                return;
 
                             await CheckFirmwareWebAPIs();
                             await CheckSoftwareUpdates();

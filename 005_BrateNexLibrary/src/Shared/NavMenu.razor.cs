@@ -68,6 +68,7 @@ namespace BrateNex.Library.Shared
             base.OnInitialized();
             InstrumentSelectorService.InstrumentChanged += SelectedInstrumentChanged;
             connectionManager.PantherDisconnectedEvent += OnPantherDisconnectedEvent;
+            connectionManager.ConnectIONDisconnectedEvent += OnConnectIONDisconnectedEvent;
 
             // The auth state can change from outside this component, so the menu re-renders to
             // show the current login or logout link.
@@ -245,6 +246,13 @@ namespace BrateNex.Library.Shared
                 await InvokeAsync(() => { StateHasChanged(); });
             }
          
+        }
+
+        private async void OnConnectIONDisconnectedEvent(object sender, string serialNo)
+        {
+            await InvokeAsync(() => { NavigationManager.NavigateTo("/instrumentselection", false, false); });
+            ConnectIONConnected = false;
+            await InvokeAsync(() => { StateHasChanged(); });
         }
 
         /// <summary>

@@ -95,6 +95,11 @@ public class PantherSessionTests
         var page = ctx.Render<BrateNex.Library.Pages.Panther.PantherFirmware>();
         var version = ctx.Services.GetRequiredService<IFileService>().PantherStorageHelper.GetFirmwareVersions().Max();
         await page.FindAll("div, button, span").Last(e => e.TextContent.Trim() == "Write firmware").ClickAsync(new());
+        // A transfer under way holds the user on the page.
+        var nav = ctx.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>();
+        var at = nav.Uri;
+        await page.InvokeAsync(() => nav.NavigateTo("/instrumentselection"));
+        Assert.Equal(at, nav.Uri);
 
         // The page polls for the rebooted Panther every 10 s, then sends the firmware in 64-word packets.
         page.WaitForAssertion(() =>

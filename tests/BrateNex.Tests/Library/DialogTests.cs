@@ -1,5 +1,8 @@
 using BrateNex.ClassLibrary.Common.Dialogs;
+using BrateNex.ClassLibrary.InstrumentModels.ConnectION;
+using BrateNex.FileStorage;
 using BrateNex.Library.Dialogs.Common;
+using BrateNex.Library.Dialogs.ConnectION;
 using BrateNex.Library.Resources.Languages;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
@@ -41,6 +44,27 @@ public class DialogTests
         var result = (IONPasswordDialogContent)(await dialog.Result).Data;
         Assert.Equal("a", result.AdminPassword);
         Assert.Equal("test-code", result.TestPassword);
+    }
+
+    [Fact]
+    public async Task LoadSettingsDialogDeletesThePresetNotACalibrationOfTheSameName()
+    {
+        await using var ctx = new AppContext();
+        var ion = ctx.Services.GetRequiredService<IFileService>().ConnectIONStorageHelper;
+        await ion.SaveConnectIONSettings(new ConnectIONSettingsSaveModel(), "same");
+        await ion.SaveConnectIONCalibration(new ConnectIONCalibrationModel(), "same");
+        var dialogs = ctx.Services.GetRequiredService<IDialogService>();
+        var parameters = new DialogParameters<LoadSettingsDialog> { { x => x.Settings, ["same"] } };
+
+        await ctx.Dialogs.InvokeAsync(() => dialogs.ShowAsync<LoadSettingsDialog>("Load Settings", parameters));
+        var select = ctx.Dialogs.FindComponent<MudSelect<string>>();
+        await select.InvokeAsync(() => select.Instance.ValueChanged.InvokeAsync("same"));
+        await ctx.Dialogs.FindAll("button").Single(b => b.TextContent.Trim() == "Delete").ClickAsync(new());
+        await ctx.Dialogs.FindAll("button").Single(b => b.TextContent.Trim() == "Yes").ClickAsync(new());
+
+        ctx.Dialogs.WaitForAssertion(() => Assert.DoesNotContain("same", ion.GetConnetIONSettingsNames()));
+        Assert.Contains("same", ion.GetConnetIONCalibrationNames());
+        ion.DeleteConnectIONFile("same");
     }
 
     [Fact]

@@ -2,8 +2,10 @@ using BrateNex.ClassLibrary.InstrumentModels.ConnectION;
 using BrateNex.Connectivity.Services;
 using BrateNex.FileStorage;
 using BrateNex.Library.Pages.ConnectION;
+using BrateNex.Library.Shared;
 using BrateNex.Tests.Connectivity;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace BrateNex.Tests.Library;
@@ -20,6 +22,7 @@ public class IonConnectPageTests
         ctx.Services.GetRequiredService<IConnectionManager>().ConnectedConnectION =
             new ConnectIONMetaData { SerialNo = "xxxxx-xxxxx", SlaveID = 1, COMPortName = InstrumentCollection.IonConnectPort, InBootloader = true };
 
+        var menu = ctx.Render<NavMenu>();
         var page = ctx.Render<ConnectIONSettings>();
         // The click waits on the dialogs the page opens, so it is not awaited here.
         _ = page.FindAll("button").Single(b => b.TextContent.Trim() == "Update firmware").ClickAsync(new());
@@ -32,5 +35,8 @@ public class IonConnectPageTests
             Assert.DoesNotContain("Cancel", ctx.Dialogs.Markup);
             Assert.Contains("OK", ctx.Dialogs.Markup);
         }, TimeSpan.FromSeconds(20));
+        // Closing it drops the board, and the menu goes back to the instrument selection.
+        await ctx.Dialogs.FindAll("button").Single(b => b.TextContent.Trim() == "OK").ClickAsync(new());
+        menu.WaitForAssertion(() => Assert.EndsWith("/instrumentselection", ctx.Services.GetRequiredService<NavigationManager>().Uri));
     }
 }

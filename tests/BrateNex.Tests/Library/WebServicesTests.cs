@@ -3,6 +3,7 @@ using BrateNex.Database;
 using BrateNex.Library.Services.ION_Connect;
 using BrateNex.Library.Services.Panther.WebServices;
 using BrateNex.Library.Services.WebAPIs;
+using BrateNex.PackageManager;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,6 +18,7 @@ public class WebServicesTests
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
         {
             ["WebServices:Hosts:0"] = "service.example",
+            ["WebServices:Hosts:1"] = "updates.example",
             ["WebServices:BaseAddress"] = baseAddress,
         }).Build();
         return new ServiceCollection().AddLogging().AddBrateNexServices(configuration).BuildServiceProvider().CreateScope();
@@ -32,6 +34,10 @@ public class WebServicesTests
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             File.Copy(file, target);
         }
+        // A test release above any version the test host can have.
+        var installer = Path.Combine(data, "web", "QUADERENInstaller");
+        File.WriteAllText(Path.Combine(installer, "TestVersion.txt"), "99.0.0.0");
+        File.Copy(Path.Combine(installer, "QUADEREN_1.1.0.0.msix"), Path.Combine(installer, "QUADEREN_99.0.0.0.msix"));
         await using var server = WebServicesHost.Create(["--urls", "http://127.0.0.1:0", "--DataFolder", data]);
         await server.StartAsync();
         using var scope = Program(server.Urls.Single());
@@ -54,6 +60,13 @@ public class WebServicesTests
         var notices = await services.GetRequiredService<SoftwareUpdateNotificationAPIService>().CheckSoftwareUpdates();
         Assert.Equal(["ION PC 1.1 released", "Panther firmware 3.0"], notices.Select(n => n.Title).Order());
         Assert.All(notices, n => Assert.NotEmpty(n.Image));
+
+        var updater = services.GetRequiredService<IPackageUpdater>();
+        var installed = Path.Combine(Path.GetTempPath(), "QUADEREN_99.0.0.0.msix");
+        File.Delete(installed);
+        Assert.True(await updater.CheckPackageUpdate(true));
+        await updater.UpdatePackage(SoftwarePlatform.WebApp);
+        Assert.True(File.Exists(installed));
     }
 
     [Fact]

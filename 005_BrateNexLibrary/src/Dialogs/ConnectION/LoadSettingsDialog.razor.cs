@@ -82,7 +82,7 @@ public partial class LoadSettingsDialog
 
                 // The entry leaves the list only when the storage helper reports success, so the
                 // list keeps matching the stored files.
-                if(fileStorage.ConnectIONStorageHelper.DeleteConnectIONFile(SelectedSettingsFile))
+                if(fileStorage.ConnectIONStorageHelper.DeleteConnectIONSettings(SelectedSettingsFile))
                 {
                     Settings.Remove(SelectedSettingsFile);
 

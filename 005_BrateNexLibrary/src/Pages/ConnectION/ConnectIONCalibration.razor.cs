@@ -502,7 +502,7 @@ public partial class ConnectIONCalibration : ComponentBase, IDisposable
 
             if (!_result.Canceled)
             {
-                if (!String.IsNullOrEmpty(_result.Data.ToString()))
+                if (!String.IsNullOrEmpty(_result.Data?.ToString()))
                 {
                     var loadModel = await fileStorage.ConnectIONStorageHelper.LoadConnectIONCalibration(_result.Data.ToString());
                     if (loadModel != null)

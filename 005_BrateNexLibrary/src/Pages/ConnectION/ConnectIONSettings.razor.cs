@@ -205,6 +205,8 @@ namespace BrateNex.Library.Pages.ConnectION
             {
                 ModbusAddress = settings.ModbusSlaveAddress;
                 I2CAddress = settings.I2CSlaveAddress;
+                ParityType = ConvertParityToString(settings.Parity);
+                StopBit = (byte)settings.StopBits;
 
                 await UpdateSettingsUI(settings);
 
@@ -373,7 +375,7 @@ namespace BrateNex.Library.Pages.ConnectION
 
                 var result = await dialog.Result;
 
-                if (!result.Canceled && !string.IsNullOrEmpty(result.Data.ToString()))
+                if (!result.Canceled && !string.IsNullOrEmpty(result.Data?.ToString()))
                 {
                     var model = await fileStorage.ConnectIONStorageHelper.LoadConnectIONSettings(result.Data.ToString());
 
@@ -396,7 +398,7 @@ namespace BrateNex.Library.Pages.ConnectION
 
             var result = await dialog.Result;
 
-            if (!result.Canceled && !string.IsNullOrEmpty(result.Data.ToString()))
+            if (!result.Canceled && !string.IsNullOrEmpty(result.Data?.ToString()))
             {
                 string settingsName = result.Data.ToString();
 
@@ -426,8 +428,8 @@ namespace BrateNex.Library.Pages.ConnectION
 
         /// <summary>
         /// Used both for board reads (ConnectIONSettingsModel) and for loaded presets. This method
-        /// leaves ModbusAddress and I2CAddress untouched. ReadCurrentSettings sets those itself,
-        /// and a loaded preset keeps whatever values are already on screen.
+        /// leaves ModbusAddress, I2CAddress, parity and stop bits untouched. ReadCurrentSettings sets
+        /// those itself, and a loaded preset keeps whatever values are already on screen.
         /// </summary>
         private async Task UpdateSettingsUI(ConnectIONSettingsSaveModel model)
         {
@@ -440,8 +442,6 @@ namespace BrateNex.Library.Pages.ConnectION
             SensorType = ConvertSensorTypeToString(model.SensorType);
             LEDConfig = ConvertLEDConfigToString(model.LEDConfig);
             AverageMode = model.AverageMode;
-            ParityType = ConvertParityToString(model.Parity);
-            StopBit = (byte)model.StopBits;
             await InvokeAsync(StateHasChanged);
         }
 

@@ -173,6 +173,9 @@ namespace BrateNex.Library.Pages.Panther
                 }
             }));
             builder.CloseComponent();
+            builder.OpenComponent<NavigationLock>(59);
+            builder.AddComponentParameter(60, "OnBeforeInternalNavigation", EventCallback.Factory.Create<LocationChangingContext>(this, OnBeforeInternalNavigation));
+            builder.CloseComponent();
         }
 
         /// <summary>

@@ -223,6 +223,9 @@ namespace BrateNex.Library.Pages.Panther
             // Keeps a reference to the rendered table instance.
             builder.AddComponentReferenceCapture(137, table => GastableTable = (MudTable<PantherGastableGridModel>)table);
             builder.CloseComponent();
+            builder.OpenComponent<NavigationLock>(138);
+            builder.AddComponentParameter(139, "OnBeforeInternalNavigation", EventCallback.Factory.Create<LocationChangingContext>(this, OnBeforeInternalNavigation));
+            builder.CloseComponent();
         }
 
         /// <summary>

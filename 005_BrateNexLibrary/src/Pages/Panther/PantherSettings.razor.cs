@@ -530,7 +530,7 @@ namespace BrateNex.Library.Pages.Panther
 
                 IDialogReference dialog = await DialogService.ShowAsync<LoadPantherSettingsDialog>("Load Config", parameters);
                 DialogResult result = await dialog.Result;
-                if (!result.Canceled && !String.IsNullOrEmpty(result.Data.ToString()))
+                if (!result.Canceled && !String.IsNullOrEmpty(result.Data?.ToString()))
                 {
 
                     var settings = await fileStorage.PantherStorageHelper.LoadPantherConfig(result.Data.ToString());
@@ -578,7 +578,7 @@ namespace BrateNex.Library.Pages.Panther
         {
             IDialogReference dialog = await DialogService.ShowAsync<SavePantherSettingsDialog>("Save Settings");
             DialogResult result = await dialog.Result;
-            if (!result.Canceled && !String.IsNullOrEmpty(result.Data.ToString()))
+            if (!result.Canceled && !String.IsNullOrEmpty(result.Data?.ToString()))
             {
                 string filename = result.Data.ToString();
 

@@ -171,6 +171,19 @@ namespace BrateNex.FileStorage.ConnectION
             }
         }
 
+        public bool DeleteConnectIONSettings(string fileName)
+        {
+            try
+            {
+                File.Delete(Path.Combine(mainDir, connectIONSettingsFolder, fileName + ".txt"));
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
         public IEnumerable<string> GetConnetIONSettingsNames()
         {
             try
