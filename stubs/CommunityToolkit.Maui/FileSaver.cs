@@ -28,7 +28,8 @@ namespace CommunityToolkit.Maui.Storage
                 if (string.IsNullOrEmpty(folder))
                     folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents", "BrateNex");
                 Directory.CreateDirectory(folder);
-                var path = Path.Combine(folder, Path.GetFileName(fileName));
+                // The whole suggested name is kept; what a file name can't hold ("/" in a date) becomes "_".
+                var path = Path.Combine(folder, string.Join("_", fileName.Split(Path.GetInvalidFileNameChars())));
                 await using var file = File.Create(path);
                 if (stream.CanSeek) stream.Position = 0;
                 await stream.CopyToAsync(file, cancellationToken);

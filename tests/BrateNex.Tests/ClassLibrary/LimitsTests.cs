@@ -34,7 +34,9 @@ public class LimitsTests
     [Fact]
     public void GardeViaPcbCheckerUsesStoredLimitsInclusively()
     {
-        var checker = new GardeViaPCBTestLimitsChecker(new PCBTestLimits { Rail_9V_Low = 8.5f, Rail_9V_High = 9.5f });
+        var checker = new GardeViaPCBTestLimitsChecker(new PCBTestLimits { Rail_9V_Low = 8.5f, Rail_9V_High = 9.5f, Mid_Repller_Low = 4, Mid_Repeller_High = 6 });
+        Assert.True(checker.MidRepeller(5));
+        Assert.False(checker.MidRepeller(7));
         Assert.True(checker.RailCheck9V(8.5f));
         Assert.True(checker.RailCheck9V(9.5f));
         Assert.False(checker.RailCheck9V(9.51f));

@@ -73,6 +73,34 @@ public class PantherSessionTests
     }
 
     [Fact]
+    public async Task DatalogsPageListsADownloadedLogAtOnceAndDeletesTheTickedOne()
+    {
+        var (ctx, manager) = await ConnectAndSync();
+        await using var session = ctx;
+        const string start = "03/12/2026 08:15:00";
+        var page = ctx.Render<BrateNex.Library.Pages.Panther.PantherDatalogs>();
+        await page.Find("tr:has(td:contains('PA100234')) input[type=checkbox]").ChangeAsync(new() { Value = true });
+
+        _ = page.FindAll("button").Single(b => b.TextContent.Trim() == "Download").ClickAsync(new());
+        ctx.Dialogs.WaitForAssertion(() => Assert.Contains(start, ctx.Dialogs.Markup), TimeSpan.FromSeconds(10));
+        await ctx.Dialogs.Find($"tr:has(td:contains('{start}')) input[type=checkbox]").ChangeAsync(new() { Value = true });
+        var downloaded = new TaskCompletionSource();
+        manager.PantherDatalogDownloader.PantherDatalogsDownloadedEvent += (_, _) => downloaded.TrySetResult();
+        await ctx.Dialogs.FindAll("button").Single(b => b.TextContent.Trim() == "Download").ClickAsync(new());
+        await downloaded.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        await ctx.Dialogs.Find(".mud-dialog .mud-button-close").ClickAsync(new());
+        page.WaitForAssertion(() => Assert.Contains(start, page.Markup), TimeSpan.FromSeconds(10));
+
+        await page.Find($"tr:has(td:contains('{start}')) input[type=checkbox]").ChangeAsync(new() { Value = true });
+        page.WaitForAssertion(() => Assert.Contains("data-series=", page.Markup));
+        await page.FindAll("button").Single(b => b.TextContent.Trim() == "Delete").ClickAsync(new());
+        page.WaitForAssertion(() => Assert.DoesNotContain(start, page.Markup));
+        Assert.DoesNotContain("data-series=", page.Markup);
+        Assert.Null(await ctx.Services.GetRequiredService<IFileService>().PantherStorageHelper.LoadPantherMasterDatalog("PA100234", start));
+        await ((ConnectionManager)manager).DisconnectFromActivePantherAsync();
+    }
+
+    [Fact]
     public async Task SettingsPageSendsTheSettingsInChunksToTheEnd()
     {
         var (ctx, manager) = await ConnectAndSync();

@@ -1,8 +1,10 @@
 using BrateNex.ClassLibrary.InstrumentModels.Jalrevo;
 using BrateNex.Connectivity.Services.Jalrevo;
+using BrateNex.Database;
 using BrateNex.Library.Pages.Jalrevo;
 using BrateNex.Tests.Connectivity;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace BrateNex.Tests.Library;
@@ -44,6 +46,14 @@ public class JalrevoTests
         var page = ctx.Render<JalrevoService>();
         Assert.Contains("SN-100001", page.Markup);
         Assert.Contains("Unit 7", page.Markup);
+
+        await page.FindAll("input")[0].InputAsync(new ChangeEventArgs { Value = "sn-100007" });
+        Assert.Contains("SN-100007", page.Markup);
+        Assert.DoesNotContain("SN-100001", page.Markup);
+        await page.FindAll("input")[0].InputAsync(new ChangeEventArgs { Value = "" });
+        await page.FindAll("input")[1].InputAsync(new ChangeEventArgs { Value = "Unit 12" });
+        Assert.Contains("SN-100012", page.Markup);
+        Assert.DoesNotContain("SN-100007", page.Markup);
     }
 
     [Fact]
@@ -62,6 +72,7 @@ public class JalrevoDebugTests
     [Fact]
     public async Task DebugPageConnectsToTheSensorModuleAndShowsItsReadings()
     {
+        var since = DateTime.Now;
         await using var ctx = new AppContext();
         var frames = new List<JalrevoDataPacket>();
         ctx.Services.GetRequiredService<IJalrevoConnectionManager>().SensorModuleRxDataEvent += (_, packet) => { lock (frames) frames.Add(packet); };
@@ -75,6 +86,14 @@ public class JalrevoDebugTests
             Assert.All(frames.Where(f => f.Command == JALREVO_CMD.FIRMWARE_DATA), f => Assert.InRange(BitConverter.ToSingle(f.Data, 0), 1000, 1030));
         page.WaitForAssertion(() => Assert.Contains("mV (on)", page.Markup));
         Assert.Contains(frames, f => f.Command == JALREVO_CMD.ACK_DATA_PACKET);
+
+        // The module's cycle status is shown, and a whole cycle is saved at DONE under its serial.
+        page.WaitForAssertion(() => Assert.Contains("Running", page.Markup), TimeSpan.FromSeconds(20));
+        var cycles = ctx.Services.GetRequiredService<ISQLCytaRenRepo>().SensorModuleDatalogs;
+        BenzeneCycleHeader saved = null;
+        for (int i = 0; i < 60 && (saved = (await cycles.GetAllRecords()).FirstOrDefault(c => c.StartTime >= since && c.StartTime <= DateTime.Now)) == null; i++)
+            await Task.Delay(500);
+        Assert.Equal("BSME-0042", saved?.SerialNo);
         await page.FindAll("button").First(b => b.TextContent.Trim() == "Disconnect").ClickAsync(new());
     }
 }

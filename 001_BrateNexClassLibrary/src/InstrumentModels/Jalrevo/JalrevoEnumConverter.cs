@@ -24,6 +24,20 @@ namespace BrateNex.ClassLibrary.InstrumentModels.Jalrevo
                     return "Flushing";
                 case JALREVO_CYCLE_STATUS.PREPARING_NEXT_SAMPLE:
                     return "Preparing next sample";
+                case JALREVO_CYCLE_STATUS.IDLE:
+                    return "Idle";
+                case JALREVO_CYCLE_STATUS.START:
+                    return "Start";
+                case JALREVO_CYCLE_STATUS.RUNNING:
+                    return "Running";
+                case JALREVO_CYCLE_STATUS.GRAPH_ACQUIRED:
+                    return "Graph Acquired";
+                case JALREVO_CYCLE_STATUS.DONE:
+                    return "Done";
+                case JALREVO_CYCLE_STATUS.ERROR:
+                    return "Error";
+                case JALREVO_CYCLE_STATUS.STANDBY:
+                    return "Standby";
                 default:
                     return string.Empty;
             }

@@ -145,7 +145,7 @@ public class GardeViaPCBTestLimitsChecker
 
     public bool MidRepeller(float value)
     {
-        if (value <= _testLimits.Mid_Repller_Low && value >= _testLimits.Mid_Repeller_High)
+        if (value >= _testLimits.Mid_Repller_Low && value <= _testLimits.Mid_Repeller_High)
             return true;
 
         return false;

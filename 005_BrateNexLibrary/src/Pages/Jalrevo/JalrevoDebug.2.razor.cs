@@ -472,6 +472,7 @@ namespace BrateNex.Library.Pages.Jalrevo
                     {
                         this.ActiveSensorModuleDatalog = new BenzeneCycleHeader()
                         {
+                            SerialNo = this._sensorModuleSerialNo,
                             StartTime = DateTime.Now
                         };
                     }

@@ -31,6 +31,7 @@ namespace BrateNex.Library.Pages.Jalrevo
         private ISQLCytaRenRepo dbContext { get; set; }
 
         List<JalrevoFleetGridModel> FleetData = new();
+        List<JalrevoFleetGridModel> FilteredFleetData = new();
         private MudTable<JalrevoFleetGridModel> fleetTbl;
         private string serialNoSearchText;
         public string SerialNoSearchText
@@ -66,6 +67,7 @@ namespace BrateNex.Library.Pages.Jalrevo
             pageNavService.PageTitle = "Jalrevo Fleet Management";
             // Generate test data for fleet instruments
             GenerateTestFleetData();
+            FilteredFleetData = FleetData;
 
             return base.OnInitializedAsync();
         }
@@ -101,13 +103,20 @@ namespace BrateNex.Library.Pages.Jalrevo
             }
         }
 
+        /// <summary>
+        /// Both search texts apply together, each a case-insensitive match anywhere in its column;
+        /// a blank one filters nothing.
+        /// </summary>
         void FilterSerialNos()
         {
-
+            FilteredFleetData = FleetData.Where(x =>
+                (string.IsNullOrWhiteSpace(SerialNoSearchText) || x.SerialNo.Contains(SerialNoSearchText, StringComparison.OrdinalIgnoreCase)) &&
+                (string.IsNullOrWhiteSpace(CustomNameSearchText) || x.CustomName.Contains(CustomNameSearchText, StringComparison.OrdinalIgnoreCase)))
+                .ToList();
         }
         void FilterCustomName()
         {
-
+            FilterSerialNos();
         }
 
         void ExportToExcel()

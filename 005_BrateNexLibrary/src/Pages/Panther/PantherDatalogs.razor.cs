@@ -544,8 +544,20 @@ namespace BrateNex.Library.Pages.Panther
 
             if (SelectedPanther != null)
             {
+                DatalogDetailsList.Clear();
                 foreach (var el in (await fileStorage.PantherStorageHelper.GetMasterDatalogs(SelectedPanther.SerialNo)).OrderByDescending(x => DateTime.Parse(x.StartTime)))
                 {
+                    DatalogDetailsList.Add(new DatalogDetailsTableModel()
+                    {
+                        StartDate = el.StartTime,
+                        EndDate = el.EndTime,
+                        Average = el.Average,
+                        Peak = el.PeakReading,
+                        TargetGas = el.DetectionGas,
+                        Units = el.Units,
+                        // Logs already on the chart stay ticked.
+                        Enabled = ChartModelMasters.Any(x => x.MasterDatalog.StartTime == el.StartTime)
+                    });
                 }
 
                 // After a download, the table is reordered oldest first by start date, parsed with
@@ -653,9 +665,20 @@ namespace BrateNex.Library.Pages.Panther
                 await RemoveDatalogFromChart(record);
             }
         }
-        private void DeleteSelectedDatalogs()
+        /// <summary>
+        /// Deletes the ticked logs of the selected instrument from storage, then takes each off the
+        /// chart and the table.
+        /// </summary>
+        private async void DeleteSelectedDatalogs()
         {
-
+            foreach (var record in DatalogDetailsList.Where(x => x.Enabled).ToList())
+            {
+                if (await fileStorage.PantherStorageHelper.DeletePantherMasterDatalog(selectedPantherSerialNo, record.StartDate))
+                {
+                    DatalogDetailsList.Remove(record);
+                    await RemoveDatalogFromChart(record);
+                }
+            }
         }
 
         /// <summary>
