@@ -544,21 +544,7 @@ namespace BrateNex.Library.Pages.Panther
 
             if (SelectedPanther != null)
             {
-                DatalogDetailsList.Clear();
-                foreach (var el in (await fileStorage.PantherStorageHelper.GetMasterDatalogs(SelectedPanther.SerialNo)).OrderByDescending(x => DateTime.Parse(x.StartTime)))
-                {
-                    DatalogDetailsList.Add(new DatalogDetailsTableModel()
-                    {
-                        StartDate = el.StartTime,
-                        EndDate = el.EndTime,
-                        Average = el.Average,
-                        Peak = el.PeakReading,
-                        TargetGas = el.DetectionGas,
-                        Units = el.Units,
-                        // Logs already on the chart stay ticked.
-                        Enabled = ChartModelMasters.Any(x => x.MasterDatalog.StartTime == el.StartTime)
-                    });
-                }
+                await LoadDatalogDetails(SelectedPanther.SerialNo);
 
                 // After a download, the table is reordered oldest first by start date, parsed with
                 // the current culture.
@@ -595,29 +581,10 @@ namespace BrateNex.Library.Pages.Panther
                 return;
             }
 
-            // The table is bound to this same list instance, so it is cleared and refilled in
-            // place rather than replaced.
-            if (DatalogDetailsList.Any())
-            {
-                DatalogDetailsList.Clear();
-            }
-            var datalogs = await fileStorage.PantherStorageHelper.GetMasterDatalogs(args.SerialNo);
+            await LoadDatalogDetails(args.SerialNo);
             // This is set only after the load has returned, so AddDatalogToChart and
             // RemoveDatalogFromChart use the serial whose logs are now in the table.
             selectedPantherSerialNo = args.SerialNo;
-            foreach (var el in datalogs.OrderByDescending(x => DateTime.Parse(x.StartTime)))
-            {
-
-                DatalogDetailsList.Add(new DatalogDetailsTableModel()
-                {
-                    StartDate = el.StartTime,
-                    EndDate = el.EndTime,
-                    Average = el.Average,
-                    Peak = el.PeakReading,
-                    TargetGas = el.DetectionGas,
-                    Units = el.Units
-                });
-            }
 
             // Series from the previous instrument must go. Removal looks them up by the current
             // serial, so they could no longer be matched once it changes.
@@ -626,6 +593,29 @@ namespace BrateNex.Library.Pages.Panther
             {
                 StateHasChanged();
             });
+        }
+
+        /// <summary>
+        /// Refills the datalog table with one instrument's stored logs, newest first by start time.
+        /// The table is bound to this same list instance, so it is cleared and refilled in place
+        /// rather than replaced. That instrument's logs already on the chart stay ticked.
+        /// </summary>
+        private async Task LoadDatalogDetails(string serialNo)
+        {
+            DatalogDetailsList.Clear();
+            foreach (var el in (await fileStorage.PantherStorageHelper.GetMasterDatalogs(serialNo)).OrderByDescending(x => DateTime.Parse(x.StartTime)))
+            {
+                DatalogDetailsList.Add(new DatalogDetailsTableModel()
+                {
+                    StartDate = el.StartTime,
+                    EndDate = el.EndTime,
+                    Average = el.Average,
+                    Peak = el.PeakReading,
+                    TargetGas = el.DetectionGas,
+                    Units = el.Units,
+                    Enabled = ChartModelMasters.Any(x => x.SerialNo == serialNo && x.MasterDatalog.StartTime == el.StartTime)
+                });
+            }
         }
 
         /// <summary>
