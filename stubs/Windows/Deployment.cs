@@ -1,16 +1,13 @@
 // Stand-in for the Windows package installer (Windows.Management.Deployment), a part of the OS host:
-// it fetches the package at the URI it is given into the temp folder and reports the result. The start
+// it fetches the package at the URI it is given into the temp folder and prints what it installed or why it could not. The start
 // points BaseAddress at the web services setting, so the maker's hosts are reached there, as by the
 // program's own HTTP clients.
 namespace Windows.Management.Deployment
 {
-    [Flags]
-    public enum DeploymentOptions { None = 0, ForceApplicationShutdown = 1 }
+    public enum DeploymentOptions { ForceApplicationShutdown = 1 }
 
     public class DeploymentResult
     {
-        public string ErrorText { get; init; } = string.Empty;
-        public bool IsRegistered { get; init; }
     }
 
     public class PackageManager
@@ -26,12 +23,12 @@ namespace Windows.Management.Deployment
                 var path = Path.Combine(Path.GetTempPath(), Path.GetFileName(packageUri.LocalPath));
                 await File.WriteAllBytesAsync(path, bytes);
                 Console.WriteLine($"Package installer stand-in: installed {path}");
-                return new DeploymentResult { IsRegistered = true };
             }
             catch (Exception ex)
             {
-                return new DeploymentResult { ErrorText = ex.Message };
+                Console.WriteLine($"Package installer stand-in: not installed: {ex.Message}");
             }
+            return new DeploymentResult();
         }
     }
 }
