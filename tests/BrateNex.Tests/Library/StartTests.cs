@@ -1,5 +1,6 @@
 using BrateNex.FileStorage;
 using BrateNex.Library;
+using BrateNex.Library.Auth;
 using BrateNex.Library.Pages;
 using Bunit;
 using Microsoft.AspNetCore.Components;
@@ -34,6 +35,9 @@ public class StartTests
         main.WaitForAssertion(() => Assert.NotEmpty(main.FindAll(".mud-dialog input")), TimeSpan.FromSeconds(10));
         await main.FindAll(".mud-dialog input")[1].ChangeAsync(new ChangeEventArgs { Value = "<TEST_MODE_CODE>" });
         await main.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Save").ClickAsync(new());
+        // The page signs in again with the saved codes; a page opened before that ends keeps the old state.
+        var auth = ctx.Services.GetRequiredService<ICustomAuthStateProvider>();
+        main.WaitForAssertion(() => Assert.True(auth.IsTestMode()), TimeSpan.FromSeconds(10));
 
         var tiles = ctx.Render<InstrumentSelection>();
         tiles.WaitForAssertion(() =>
