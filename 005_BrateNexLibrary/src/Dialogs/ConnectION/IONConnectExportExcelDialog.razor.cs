@@ -246,10 +246,9 @@ namespace BrateNex.Library.Dialogs.ConnectION
                 {
                     if (await ConnectIONExcelExportHelper.ExportDataToExcel(TelemetryRecords, FileNameString))
                     {
-                        // On success the dialog closes through Cancel, so the caller receives a
-                        // canceled result rather than data. If the export returns false or throws,
-                        // the dialog stays open.
-                        MudDialog.Cancel();
+                        // On success the dialog closes with an Ok result. If the export returns false
+                        // or throws, the dialog stays open.
+                        MudDialog.Close(DialogResult.Ok(true));
                     }
                 }
                 catch (Exception ex) 
