@@ -13,6 +13,7 @@ public class HelpersTests
     {
         Assert.Equal(2, LampEnumConverter.ConvertStringToLampFailReason("engraving fail"));
         Assert.Equal("Cracked Lamp", LampEnumConverter.ConvertLampFailReasonToString(1));
+        Assert.Equal(7, LampEnumConverter.ConvertStringToLampFailReason(LampEnumConverter.ConvertLampFailReasonToString(7)));
         Assert.Equal("NONE", LampEnumConverter.ConvertLampFailReasonToString(101));
         Assert.Equal("RED", LampEnumConverter.ConvertLampOutputStrikeJigNamesV2(LampEnumConverter.InvertLampOutputStrikeJigNamesV2("red")));
         Assert.Equal("Tiger", LampEnumConverter.ConvertBatchSizeToLampTypeString(40));

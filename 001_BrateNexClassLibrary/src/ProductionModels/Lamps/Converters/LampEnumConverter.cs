@@ -41,7 +41,7 @@ namespace BrateNex.ClassLibrary.ProductionModels.Lamps.Converters
             {
                 resultani = 6;
             }
-            else if (string.Equals("Part Off Fail", _input, StringComparison.InvariantCultureIgnoreCase))
+            else if (string.Equals("Part Off Fail", _input, StringComparison.InvariantCultureIgnoreCase) || string.Equals("Missing", _input, StringComparison.InvariantCultureIgnoreCase))
             {
                 resultani = 7;
             }
