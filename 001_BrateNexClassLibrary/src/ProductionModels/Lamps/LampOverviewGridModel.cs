@@ -87,6 +87,7 @@ public class LampOverviewGridModel
     [Display(Name = "Burn-in Comments")]
     public string BurnInComments { get; set; }
     [Display(Name = "Lamp Output Comments")]
+    public string LampOutputComments { get; set; }
 
     //---Unused--
     [XLColumn(Ignore = true)]
