@@ -85,6 +85,15 @@ public class FileStorageTests
     }
 
     [Fact]
+    public async Task MasterDatalogsAreListedForTheirOwnSerialOnly()
+    {
+        var panther = files.PantherStorageHelper;
+        await panther.SavePantherMasterDatalog(new PantherMasterDatalogModel { StartTime = "01/12/2026 09:00:00" }, "SN1");
+        await panther.SavePantherMasterDatalog(new PantherMasterDatalogModel { StartTime = "02/12/2026 09:00:00" }, "SN10");
+        Assert.Equal("01/12/2026 09:00:00", Assert.Single(await panther.GetMasterDatalogs("SN1")).StartTime);
+    }
+
+    [Fact]
     public async Task PantherExporterSavesThroughFileSaver()
     {
         var output = new StringWriter();

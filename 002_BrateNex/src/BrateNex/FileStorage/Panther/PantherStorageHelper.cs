@@ -263,15 +263,15 @@ namespace BrateNex.FileStorage.Panther
         }
 
         /// <summary>
-        /// Matches by prefix. Every file whose name starts with serialNo is read, and files that
-        /// load as null are skipped.
+        /// Matches by prefix. Every file whose name starts with serialNo and an underscore is read,
+        /// and files that load as null are skipped.
         /// </summary>
         public async Task<List<PantherMasterDatalogModel>> GetMasterDatalogs(string serialNo)
         {
             List<PantherMasterDatalogModel> datalogs = new List<PantherMasterDatalogModel>();
             foreach (string currentFile in Directory.GetFiles(Path.Combine(mainDir, pantherMasterDatalogsFolder)))
             {
-                if (Path.GetFileName(currentFile).StartsWith(serialNo))
+                if (Path.GetFileName(currentFile).StartsWith(serialNo + "_"))
                 {
                     var datalog = await BrateNex.FileStorage.StorageExtensions.ReadAsync<PantherMasterDatalogModel>(currentFile);
                     if (datalog != null)
