@@ -134,6 +134,7 @@ namespace BrateNex.PackageManager
             }
             catch (Exception)
             {
+                return false;
             }
             return await Task.FromResult(true);
         }
