@@ -212,6 +212,7 @@ public sealed class JalrevoBLEDevice
         }
         catch (Exception ex)
         {
+            ch.ValueUpdated -= OnCharacteristicValueUpdated;
             _manager.RaiseError($"Subscribe failed on {characteristicUuid}", ex);
             return false;
         }
