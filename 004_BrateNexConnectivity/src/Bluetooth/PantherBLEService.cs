@@ -144,7 +144,8 @@ public class PantherBLEService
 		    // it.
 		    _activeSerialNo = serialNo;
 		    _connectedBleDevice = await BluetoothLEDevice.FromBluetoothAddressAsync(bleAddress);
-		    _connectedBleDevice.ConnectionStatusChanged += BluetoothLEDevice_ConnectionStatusChanged;
+		    if (_connectedBleDevice != null)
+			    _connectedBleDevice.ConnectionStatusChanged += BluetoothLEDevice_ConnectionStatusChanged;
 
 	    }
         catch (System.Exception ex) 
@@ -258,6 +259,9 @@ public class PantherBLEService
 					    when (ex.HResult == _eAccessdenied)
 					    {
 					    }
+					    catch (System.Exception)
+					    {
+					    }
 				    }
 			    }
 
@@ -283,6 +287,9 @@ public class PantherBLEService
 				    }
 				    catch (System.Exception ex) 
 					    when (ex.HResult == _eAccessdenied)
+				    {
+				    }
+				    catch (System.Exception)
 				    {
 				    }
 			    }
@@ -654,11 +661,12 @@ public class PantherBLEService
 		    if (!_isConnected)
 		    {
 			    BluetoothConnectionStatus = BluetoothConnectionStatus.Disconnected;
+			    var name = sender.Name;
 			    DisconnectFromDevice();
 
-			    if (sender.Name.Contains("ISLDEV", StringComparison.InvariantCultureIgnoreCase))
+			    if (name.Contains("ISLDEV", StringComparison.InvariantCultureIgnoreCase))
 			    {
-				    var sn = sender.Name.Split(":");
+				    var sn = name.Split(":");
 				    if (SerialNumber.Contains(sn[3]))
 				    {
 					    PantherDisconnectedEvent?.Invoke(this, null);
