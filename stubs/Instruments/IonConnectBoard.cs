@@ -71,12 +71,12 @@ public class IonConnectBoard
 
     public byte Address { get; private set; }
 
-    public IonConnectBoard(byte address, uint serial)
+    public IonConnectBoard(byte address, uint serial, uint productionDate)
     {
         Address = address;
         SetUInt(0x00, serial);
         SetUInt(0x02, 4711);                 // batch
-        SetUInt(0x04, 15062024);             // production date ddMMyyyy
+        SetUInt(0x04, productionDate);       // production date ddMMyyyy
         registers[0x06] = 2;                 // hardware version
         registers[0x07] = 105;               // firmware version
         SetUInt(0x08, serial + 1000);        // sensor serial

@@ -4,7 +4,7 @@
 // launcher (with-instruments) shows them to the program as USB serial ports.
 using Instruments;
 
-var bus = new IonConnectBus(new IonConnectBoard(1, 12345678), new IonConnectBoard(2, 12345679));
+var bus = new IonConnectBus(new IonConnectBoard(1, 12345678, 15062024), new IonConnectBoard(2, 12345679, 5062024));
 var ion = Pty.Serve(bus.Receive);
 var panther = new Panther("/dev/ttyUSB1");
 var sensorModule = new SensorModule();

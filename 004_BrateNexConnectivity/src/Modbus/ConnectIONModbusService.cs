@@ -106,8 +106,8 @@ namespace BrateNex.Connectivity.Modbus
                     port.BaudRate = PortBaudRate;
                     port.Parity = PortParity;
                     port.StopBits = PortStopBits;
-                    // Only this read sets timeouts. The other per-call ports keep SerialPort's
-                    // default timeouts.
+                    // The per-call read ports set these timeouts. The write ports keep
+                    // SerialPort's default timeouts.
                     port.WriteTimeout = _writeTimeout;
                     port.ReadTimeout = _readTimeout;
 
@@ -149,6 +149,8 @@ namespace BrateNex.Connectivity.Modbus
             {
                 using (SerialPort port = new SerialPort(PortCOMName))
                 {
+                    port.WriteTimeout = _writeTimeout;
+                    port.ReadTimeout = _readTimeout;
                     port.BaudRate = PortBaudRate;
                     port.Parity = PortParity;
                     port.StopBits = PortStopBits;
@@ -189,6 +191,8 @@ namespace BrateNex.Connectivity.Modbus
             {
                 using (SerialPort port = new SerialPort(PortCOMName))
                 {
+                    port.WriteTimeout = _writeTimeout;
+                    port.ReadTimeout = _readTimeout;
                     port.BaudRate = PortBaudRate;
                     port.Parity = PortParity;
                     port.StopBits = PortStopBits;
@@ -256,6 +260,8 @@ namespace BrateNex.Connectivity.Modbus
             {
                 using (SerialPort port = new SerialPort(PortCOMName))
                 {
+                    port.WriteTimeout = _writeTimeout;
+                    port.ReadTimeout = _readTimeout;
                     port.BaudRate = PortBaudRate;
                     port.Parity = PortParity;
                     port.StopBits = PortStopBits;
@@ -291,9 +297,9 @@ namespace BrateNex.Connectivity.Modbus
                             uint proddate = ModbusUtility.GetUInt32(holdingREG[4], holdingREG[5]);
 
                             // The date is stored as the decimal digits ddMMyyyy. A day below 10
-                            // has no leading zero in the number, so the string has seven digits
-                            // and fails the exact match. ProdDate is then left unset.
-                            if (DateTime.TryParseExact(proddate.ToString(), "ddMMyyyy", CultureInfo.InvariantCulture,
+                            // has no leading zero in the number, so the string is padded to eight
+                            // digits. If the exact match fails, ProdDate is left unset.
+                            if (DateTime.TryParseExact(proddate.ToString("D8"), "ddMMyyyy", CultureInfo.InvariantCulture,
                                 DateTimeStyles.None, out DateTime prodDate))
                             {
                                 model.ProdDate = prodDate;
@@ -326,6 +332,8 @@ namespace BrateNex.Connectivity.Modbus
             {
                 using (SerialPort port = new SerialPort(PortCOMName))
                 {
+                    port.WriteTimeout = _writeTimeout;
+                    port.ReadTimeout = _readTimeout;
                     port.BaudRate = PortBaudRate;
                     port.Parity = PortParity;
                     port.StopBits = PortStopBits;
@@ -395,6 +403,8 @@ namespace BrateNex.Connectivity.Modbus
             {
                 using (SerialPort port = new SerialPort(PortCOMName))
                 {
+                    port.WriteTimeout = _writeTimeout;
+                    port.ReadTimeout = _readTimeout;
                     port.BaudRate = PortBaudRate;
                     port.Parity = PortParity;
                     port.StopBits = PortStopBits;
@@ -420,8 +430,8 @@ namespace BrateNex.Connectivity.Modbus
                         {
                             // yyyyMMdd is tried first and matches what WriteRtuCalibrationToBoard
                             // stores. ddMMyyyy also accepts the digit order ReadBoardInfo uses for
-                            // the production date. If neither matches, CalibrationDate is left
-                            // unset.
+                            // the production date, padded to eight digits the same way. If neither
+                            // matches, CalibrationDate is left unset.
                             string[] formats = {
                                 "yyyyMMdd", "ddMMyyyy"
                             };
@@ -430,7 +440,7 @@ namespace BrateNex.Connectivity.Modbus
 
                             uint calDate = ModbusUtility.GetUInt32(holdingREG[0], holdingREG[1]); // Address 28
 
-                            if (DateTime.TryParseExact(calDate.ToString(), formats, CultureInfo.InvariantCulture,
+                            if (DateTime.TryParseExact(calDate.ToString("D8"), formats, CultureInfo.InvariantCulture,
                                 DateTimeStyles.None, out DateTime prodDate))
                             {
                                 model.CalibrationDate = prodDate;
@@ -475,6 +485,8 @@ namespace BrateNex.Connectivity.Modbus
             {
                 using (SerialPort port = new SerialPort(PortCOMName))
                 {
+                    port.WriteTimeout = _writeTimeout;
+                    port.ReadTimeout = _readTimeout;
                     port.BaudRate = PortBaudRate;
                     port.Parity = PortParity;
                     port.StopBits = PortStopBits;

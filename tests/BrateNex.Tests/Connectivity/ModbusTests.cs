@@ -27,6 +27,7 @@ public class ModbusTests
         Assert.Equal(12345678, info.SerialNo);
         Assert.Equal(new DateTime(2024, 6, 15), info.ProdDate);
         Assert.Equal(105, info.FirmwareVersion);
+        Assert.Equal(new DateTime(2024, 6, 5), (await modbus.ReadBoardInfo(2)).ProdDate);
     }
 
     [Fact]
