@@ -16,6 +16,7 @@ public class MqttFleetManager : IAsyncDisposable
     /// </summary>
     private readonly ConcurrentDictionary<string, FleetDevice> _devices = new();
     private readonly CancellationTokenSource _cts = new();
+    private int _cleanupStarted;
 
     private readonly string _brokerHost;
     private readonly int _brokerPort;
@@ -75,7 +76,8 @@ public class MqttFleetManager : IAsyncDisposable
         await _client.SubscribeAsync("devices/+/telemetry");
         await _client.SubscribeAsync("devices/+/responses");
 
-        _ = Task.Run(() => CleanupLoop(_cts.Token));
+        if (Interlocked.CompareExchange(ref _cleanupStarted, 1, 0) == 0)
+            _ = Task.Run(() => CleanupLoop(_cts.Token));
     }
 
     // -------------------------
@@ -239,6 +241,9 @@ public class MqttFleetManager : IAsyncDisposable
             return;
 
         await Task.Delay(2000);
+
+        if (_cts.IsCancellationRequested)
+            return;
 
         try
         {
