@@ -142,9 +142,9 @@ public class PantherDatalogDownloader : IDisposable
         // example, "0,1.5;10,2.0" yields readings 1.5 at the start time and 2.0 ten seconds later.
         string[] datalogData = datalogStrBuilder.ToString().Split(',', ';');
 
-        // i is advanced inside the body. A record that fails to parse is dropped, and so is the
+        // i is advanced by one pair per pass. A record that fails to parse is dropped, and so is the
         // empty trailing element left by a final separator.
-        for (int i = 0; i < datalogData.Length;)
+        for (int i = 0; i < datalogData.Length; i += 2)
         {
             //Get datalog reading & datetime
             PantherDatalog datalog = new PantherDatalog();
@@ -153,9 +153,9 @@ public class PantherDatalogDownloader : IDisposable
             {
                 // The start time is parsed as en-GB (day first), and the result is stored in en-GB
                 // general format.
-                var date = DateTime.Parse(_activeDatalog.StartTime, CultureInfo.CreateSpecificCulture("en-GB")) + TimeSpan.FromSeconds(Convert.ToDouble(datalogData[i++], CultureInfo.InvariantCulture));
+                var date = DateTime.Parse(_activeDatalog.StartTime, CultureInfo.CreateSpecificCulture("en-GB")) + TimeSpan.FromSeconds(Convert.ToDouble(datalogData[i], CultureInfo.InvariantCulture));
                 datalog.TimeStamp = date.ToString("G", CultureInfo.CreateSpecificCulture("en-GB"));
-                datalog.Reading = Convert.ToDouble(datalogData[i++], CultureInfo.InvariantCulture);
+                datalog.Reading = Convert.ToDouble(datalogData[i + 1], CultureInfo.InvariantCulture);
                 DatalogList.Add(datalog);
             }
             catch (Exception)
@@ -168,7 +168,8 @@ public class PantherDatalogDownloader : IDisposable
         if (DatalogList.Any())
         {
             // The datalog is saved only if it is still listed as available. It is then removed
-            // from both lists, so the next First() picks the following datalog.
+            // from the available list, and it leaves the download queue in every case, so the
+            // next First() picks the following datalog.
             var mdl = _connectionManager.ConnectedPanther.AvailableDatalogs.FirstOrDefault(x => x.StartTime == _activeDatalog.StartTime);
             if (mdl != null)
             {
@@ -176,9 +177,10 @@ public class PantherDatalogDownloader : IDisposable
                 await _fileStorage.PantherStorageHelper.SavePantherDatalog(DatalogList, _connectionManager.ConnectedPanther.SerialNo, _activeDatalog.StartTime);
 
                 _connectionManager.ConnectedPanther.AvailableDatalogs.Remove(mdl);
-                DatalogsToDownloadList.Remove(_activeDatalog);
             }
         }
+
+        DatalogsToDownloadList.Remove(_activeDatalog);
 
         //Update listener that datalog has been transferred.
         datalogDataCounter = 0;
