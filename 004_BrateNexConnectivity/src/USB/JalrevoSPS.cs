@@ -346,8 +346,8 @@ namespace BrateNex.Connectivity.USB
 
 
         /// <summary>
-        /// Drains the ring until fewer than 4 bytes remain. Each pass takes every buffered byte.
-        /// Bytes that do not form a packet in that pass are not put back into the ring.
+        /// Drains the ring until fewer than 4 bytes remain or no complete packet is buffered.
+        /// Each pass consumes only the bytes up to the end of the packet it parsed.
         /// </summary>
         private async Task ExtractFrame()
         {
@@ -370,7 +370,6 @@ namespace BrateNex.Connectivity.USB
                         for (int i = 0; i < _ring.Count; i++)
                             stackBuf[i] = _ring[i];
 
-                        _ring.Consume(_ring.Count);      // consume everything copied
                         working.AddRange(stackBuf);
                     }
 
@@ -381,11 +380,12 @@ namespace BrateNex.Connectivity.USB
                     // SENSOR MODULE:
                     if (sensorModuleStart != -1
                         && (gm2Start == -1 || sensorModuleStart < gm2Start)
-                        && working.Count() == 9)
+                        && working.Count() >= sensorModuleStart + 9)
                     {
-                        // A sensor-module packet is only taken when exactly 9 bytes were collected
-                        // in this pass.
+                        // A sensor-module packet is taken once all 9 of its bytes are buffered.
                         byte[] packet = working.Skip(sensorModuleStart).Take(9).ToArray();
+                        lock (_lock)
+                            _ring.Consume(sensorModuleStart + 9);
                         await ExtractPacket(packet);
                         continue;
                     }
@@ -393,10 +393,9 @@ namespace BrateNex.Connectivity.USB
                     // GM2:
                     if (gm2Start != -1
                         && (sensorModuleStart == -1 || gm2Start < sensorModuleStart)
-                        && working.Count() >= 5)
+                        && working.Count() >= gm2Start + 5)
                     {
-                        // Only Count >= 5 is checked. If gm2Start is past index 0, these reads can
-                        // go out of range. The catch below swallows that and the loop goes on.
+                        // The length bytes are read only once the whole 5-byte header is buffered.
                         ushort declaredLen = (ushort)((working[gm2Start + 3] << 8) | working[gm2Start + 4]);
                         // The total is a 5-byte header plus the payload plus a 2-byte CRC, e.g.
                         // declaredLen 10 gives 17 bytes.
@@ -405,10 +404,18 @@ namespace BrateNex.Connectivity.USB
                         if (working.Count() >= gm2Start + packetTotalLen)
                         {
                             byte[] packet = working.Skip(gm2Start).Take(packetTotalLen).ToArray();
+                            lock (_lock)
+                                _ring.Consume(gm2Start + packetTotalLen);      // consume what we read
                             await ExtractPacket(packet);
-                            _ring.Clear();      // consume what we read
+                            continue;
                         }
                     }
+
+                    // No marker means none of these bytes can start a packet.
+                    if (gm2Start == -1 && sensorModuleStart == -1)
+                        lock (_lock)
+                            _ring.Consume(working.Count);
+                    break;      // wait for the rest of the packet
                 }
                 catch (Exception)
                 {
@@ -444,7 +451,7 @@ namespace BrateNex.Connectivity.USB
                     DataReceivedEvent?.Invoke(this, data);
                     return true;
                 }
-                else
+                else if (packet.Length != 43)
                 {
                     // Postfix increment: counts 0, 1 and 2 resend, so at most 3 resends happen.
                     // The fourth failure resets the count and sends nothing.
