@@ -209,7 +209,7 @@ namespace BrateNex.Connectivity.USB
 
                             if (packet == null)
                             {
-                                return;
+                                continue;
                             }
 
                             if (packet.GetType() == typeof(DataPacket))
@@ -448,6 +448,8 @@ namespace BrateNex.Connectivity.USB
         //EventHandler
         private async void PantherDataReceivedHandler(object sender, SerialDataReceivedEventArgs e)
         {
+            try
+            {
             // DataReceived can fire after an earlier read already took the bytes, and then there
             // is nothing to parse.
             if (SerialPort.BytesToRead == 0)
@@ -562,6 +564,11 @@ namespace BrateNex.Connectivity.USB
                         PantherResponseReceivedEvent?.Invoke(this, commandPacket);
                     }
                 }
+            }
+            }
+            catch
+            {
+
             }
         }
 
