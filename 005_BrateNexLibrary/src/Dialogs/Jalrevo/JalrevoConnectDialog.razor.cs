@@ -756,20 +756,23 @@ public class JalrevoConnectDialog : ComponentBase, IDisposable
         // Devices are de-duplicated by advertised name, stored as SerialNo. A later event for a
         // name already in the list is ignored, so its RSSI and Device stay as first seen. Two
         // units advertising the same name show as one row.
-        if (!AvailableBLEDevices.Any(x => x.SerialNo == e.Device.Name))
+        // Discovery events can arrive off the renderer's synchronization context, and
+        // StateHasChanged and list changes must run on it.
+        await InvokeAsync(() =>
         {
-            AvailableBLEDevices.Add(new InstrumentBLEModel
+            if (!AvailableBLEDevices.Any(x => x.SerialNo == e.Device.Name))
             {
-                Device = e.Device,
-                SerialNo = e.Device.Name,
-                RSSI = e.Device.Rssi,
-                Status = BTConnectionStatus.Disconnect
-            });
+                AvailableBLEDevices.Add(new InstrumentBLEModel
+                {
+                    Device = e.Device,
+                    SerialNo = e.Device.Name,
+                    RSSI = e.Device.Rssi,
+                    Status = BTConnectionStatus.Disconnect
+                });
 
-            // Discovery events can arrive off the renderer's synchronization context, and
-            // StateHasChanged must run on it.
-            await InvokeAsync(StateHasChanged);
-        }
+                StateHasChanged();
+            }
+        });
 
     }
 
