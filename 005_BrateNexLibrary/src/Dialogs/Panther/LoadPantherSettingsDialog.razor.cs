@@ -129,7 +129,7 @@ namespace BrateNex.Library.Dialogs.Panther
             {
                 DialogParameters<AreYouSureDialog> parameters = new DialogParameters<AreYouSureDialog>
                 {
-                    { x => x.DialogTitleContent, new DialogTitleContent { Content = GetLocalised["AYSOverwriteCal"], Title = GetLocalised["OverwriteCal"]} }
+                    { x => x.DialogTitleContent, new DialogTitleContent { Content = GetLocalised["AYSDeleteFile"], Title = GetLocalised["AYSDeleteFileTitle"]} }
                 };
                 // The first await opens the dialog and the second waits for the user's answer.
                 // Result.Canceled is true when the user dismisses the confirmation.
