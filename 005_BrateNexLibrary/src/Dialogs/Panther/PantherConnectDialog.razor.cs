@@ -456,12 +456,15 @@ namespace BrateNex.Library.Dialogs.Panther
 
             // Only the first advertisement for a serial is stored. ConnectToPanther takes the BLE
             // ID from the stored entry for that serial.
-            if (!PantherSelectionCollection.Any(x => x.SerialNo == splitStr[0]))
+            await InvokeAsync(() =>
             {
-                PantherAdvertisementsList.Add(model);
-                PantherSelectionCollection.Add(new PantherSelectDialogModel(ConnectionType.BLE, splitStr[0]));
-                await InvokeAsync(StateHasChanged);
-            }
+                if (!PantherSelectionCollection.Any(x => x.SerialNo == splitStr[0]))
+                {
+                    PantherAdvertisementsList.Add(model);
+                    PantherSelectionCollection.Add(new PantherSelectDialogModel(ConnectionType.BLE, splitStr[0]));
+                    StateHasChanged();
+                }
+            });
         }
 
         private async void RefreshConnections()
