@@ -326,9 +326,12 @@ namespace BrateNex.Library.Dialogs.Panther
 
                 // Buttons come back only once a deleted log is found in the grid; an event for an
                 // unknown start time leaves them disabled.
-                DisableBtns = false;
-                PantherAvailableDatalogs.Remove(datalog);
-                await InvokeAsync(StateHasChanged);
+                await InvokeAsync(() =>
+                {
+                    DisableBtns = false;
+                    PantherAvailableDatalogs.Remove(datalog);
+                    StateHasChanged();
+                });
             }
         }
 
@@ -344,7 +347,7 @@ namespace BrateNex.Library.Dialogs.Panther
                 connectionManager.ConnectedPanther.AvailableDatalogs.RemoveAll(x => x.StartTime == datalog.StartTime);
                 if (DeleteAfterDownload)
                 {
-                    PantherAvailableDatalogs.Remove(datalog);
+                    await InvokeAsync(() => PantherAvailableDatalogs.Remove(datalog));
                 }
             }
 
