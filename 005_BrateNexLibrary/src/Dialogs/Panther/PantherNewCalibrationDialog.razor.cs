@@ -133,7 +133,7 @@ namespace BrateNex.Library.Dialogs.Panther
                     // the user.
                     formContent.AddComponentParameter(66, "RequiredError", (string)GetLocalised["NumberIsZero"]);
                     formContent.AddComponentParameter(67, "Required", true);
-                    formContent.AddComponentParameter(68, "Validation", new Func<double, IEnumerable<string>>(ValidateNumber));
+                    formContent.AddComponentParameter(68, "Validation", new Func<double?, IEnumerable<string>>(num => num.HasValue ? ValidateNumber(num.Value) : Array.Empty<string>()));
                     formContent.AddComponentParameter(69, "Value", CalibrationModel.SpanConcentration);
                     formContent.AddComponentParameter(70, "ValueChanged", EventCallback.Factory.Create<double?>(this, value => CalibrationModel.SpanConcentration = value));
                     formContent.CloseComponent();
@@ -188,10 +188,14 @@ namespace BrateNex.Library.Dialogs.Panther
         /// The list is emptied before the await so the gas select has something to enumerate while
         /// the table loads. Helium becomes the default only after loading finishes.
         /// </summary>
-        protected override async void OnInitialized()
+        protected override void OnInitialized()
         {
             GastableHelper = new(dbContext);
             CalibrationModel.GasNames = [];
+        }
+
+        protected override async Task OnInitializedAsync()
+        {
             await InitialiseGastable();
 
             CalibrationModel.SelectedGas = "Helium";
