@@ -191,8 +191,8 @@ public static class ConnectIONExcelExportHelper
             }
 
             // ".xlsx" is appended to the supplied name.
-            await FileSaver.Default.SaveAsync(string.Format(fileName + ".xlsx"), stream, cancellationToken);
-            return true;
+            FileSaverResult saveResult = await FileSaver.Default.SaveAsync(string.Format(fileName + ".xlsx"), stream, cancellationToken);
+            return saveResult.IsSuccessful;
         }
         catch (Exception)
         {
