@@ -141,20 +141,22 @@ public partial class ConnectIONCalibration : ComponentBase, IDisposable
         if (_timer.Enabled)
         {
             var result = await modbusService.ReadRtuFloatHoldingRegister(_SlaveID, Connectivity.Modbus.ConnectIONModbusService.ConnectIONModbusAddress.SensormVValueRegister);
-            _Interval++;
-            // CalResponse always holds the newest reading, so pressing the step button in a
-            // measuring step stores whatever was last polled.
-            CalResponse = (float)Math.Round(result, 3);
-            LiveDataCollection.Add(new CalibrationLiveChartModel() { Interval = _Interval, Response = (float)Math.Round(result, 3) });
-            // The axis length only grows, to 10 above the peak reading. For example, a 72.5
-            // reading with a 60 range gives 82.5. It never shrinks, including across new
-            // calibrations.
-            if (result > MaxLiveChartValue)
-                MaxLiveChartValue = result + 10;
-            // Timer callbacks run outside the renderer's sync context, so the chart refresh and
-            // re-render must go through InvokeAsync.
+            // Timer callbacks run outside the renderer's sync context, so the shared state, the
+            // chart refresh and re-render must go through InvokeAsync.
             await InvokeAsync(() =>
             {
+                if (!_timer.Enabled)
+                    return;
+                _Interval++;
+                // CalResponse always holds the newest reading, so pressing the step button in a
+                // measuring step stores whatever was last polled.
+                CalResponse = (float)Math.Round(result, 3);
+                LiveDataCollection.Add(new CalibrationLiveChartModel() { Interval = _Interval, Response = (float)Math.Round(result, 3) });
+                // The axis length only grows, to 10 above the peak reading. For example, a 72.5
+                // reading with a 60 range gives 82.5. It never shrinks, including across new
+                // calibrations.
+                if (result > MaxLiveChartValue)
+                    MaxLiveChartValue = result + 10;
                 LiveChart.RefreshData();
                 StateHasChanged();
             });
@@ -431,6 +433,14 @@ public partial class ConnectIONCalibration : ComponentBase, IDisposable
                 {
                     Snackbar.Add(GetLocalised["CalSaved"], Severity.Success, x => x.SnackbarVariant = Variant.Outlined);
                 }
+                else
+                {
+                    Snackbar.Add(GetLocalised["ErrorWriteBoard"], Severity.Error);
+                }
+            }
+            else
+            {
+                Snackbar.Add(GetLocalised["ErrorWriteBoard"], Severity.Error);
             }
         }
         else
