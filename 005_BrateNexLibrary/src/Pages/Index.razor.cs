@@ -197,7 +197,7 @@ namespace BrateNex.Library.Pages
             builder.CloseComponent();
         };
 
-        protected override async void OnInitialized()
+        protected override async Task OnInitializedAsync()
         {
             var authStateProvider = AuthStateProvider as ICustomAuthStateProvider;
             if (!authStateProvider.LoggedIn)
