@@ -569,6 +569,7 @@ public class JalrevoDatalogs : ComponentBase, IAsyncDisposable, IDisposable
                 series.AddComponentParameter(171, "Visible", false);
                 series.CloseComponent();
             }));
+            builder.AddComponentParameter(165, "CustomAggregate", (Func<IEnumerable<double>, double>)Enumerable.Max);
             builder.CloseComponent();
         };
     }
