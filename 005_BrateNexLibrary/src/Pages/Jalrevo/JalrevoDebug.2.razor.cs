@@ -171,11 +171,11 @@ namespace BrateNex.Library.Pages.Jalrevo
                     // The status is the single payload byte; any other payload length is shown as
                     // "Unknown".
                     this.CycleStatusText = (packet.Data != null && packet.Data.Length == 1) ? JalrevoEnumConverter.ConvertJalrevoCycleStatusToString((JALREVO_CYCLE_STATUS)(int)packet.Data[0]) : "Unknown";
-                    this._currentCycleStatus = (JALREVO_CYCLE_STATUS)packet.Data[0];
+                    if (packet.Data != null && packet.Data.Length == 1) this._currentCycleStatus = (JALREVO_CYCLE_STATUS)packet.Data[0];
                     // Recording uses the PID values held from the most recent FIRMWARE_DATA
                     // packet, not values carried in this status packet.
                     CheckDataRecording();
-                    await UpdateChartModels();
+                    await InvokeAsync(UpdateChartModels);
                     break;
                 case JALREVO_CMD.FIRMWARE_DATA:
                     // A firmware packet needs at least 119 bytes because MuVAPFlow starts at
@@ -287,7 +287,7 @@ namespace BrateNex.Library.Pages.Jalrevo
             this.StartDataTimer();
             this._sensorModuleSerialNo = e;
             // Each new connection starts its charts empty, with intervals counting again from 1.
-            await ResetChartModels();
+            await InvokeAsync(ResetChartModels);
             await InvokeAsync(() => StateHasChanged());
         }
 
@@ -530,6 +530,7 @@ namespace BrateNex.Library.Pages.Jalrevo
             this.connectionManager.SensorModuleRxResponseEvent -= JalrevoResponseReceived;
             this.connectionManager.SensorModuleDisconnectedEvent -= SensorModuleDisconnectedEvent;
             this.connectionManager.SensorModuleConnectedEvent -= SensorModuleConnectedEvent;
+            this._dataRefreshTimer?.Dispose();
         }
     }
 }
