@@ -731,7 +731,7 @@ namespace BrateNex.Library.Pages.Panther
             // table. selectedPantherSerialNo must already be set by PantherSelectedEvent.
             var masterDatalog = await fileStorage.PantherStorageHelper.LoadPantherMasterDatalog(selectedPantherSerialNo, record.StartDate);
 
-            if (!ValidateUnitsCompatability(masterDatalog.Units))
+            if (masterDatalog != null && !ValidateUnitsCompatability(masterDatalog.Units))
             {
                 return false;
             }
