@@ -253,6 +253,10 @@ namespace BrateNex.Library.Pages.Panther
             if (!FirmwareBytesList.Any())
             {
                 Snackbar.Add(GetLocalised["ErrorLoadingFirmware"], Severity.Error);
+                connectionManager.PantherFirmwareUpdateBusy = false;
+                CanNavigate = true;
+                ButtonsDisabled = false;
+                await InvokeAsync(StateHasChanged);
                 return;
             }
 
@@ -342,6 +346,14 @@ namespace BrateNex.Library.Pages.Panther
                         connectionManager.SerialPortManager.PantherSPS.ActiveCOMPort,
                         connectionManager.ConnectedPanther.SerialNo);
                 }
+            }
+            else
+            {
+                _bootConnectTimer.Stop();
+                connectionManager.PantherFirmwareUpdateBusy = false;
+                CanNavigate = true;
+                ButtonsDisabled = false;
+                await InvokeAsync(StateHasChanged);
             }
 
             // Also counts the successful tick.
