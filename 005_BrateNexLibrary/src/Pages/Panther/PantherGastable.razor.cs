@@ -251,9 +251,9 @@ namespace BrateNex.Library.Pages.Panther
             CanNavigate = true;
             pageNavService.PageTitle = "Panther Gas Table";
             GastableHelper = new GastableHelper(dbContext);
-            // The response handler is attached only after the table has been loaded and shown.
-            await InitialiseGastable();
+            // The response handler is attached before the table is loaded and shown.
             connectionManager.PantherResponseReceivedEvent += OnPantherResponse;
+            await InitialiseGastable();
         }
 
     
