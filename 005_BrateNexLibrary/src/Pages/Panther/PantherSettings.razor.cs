@@ -414,7 +414,6 @@ namespace BrateNex.Library.Pages.Panther
 
             SettingsModel = new PantherSettingsModel();
             SettingsModel.GasList = new List<string>();
-            await InitialiseGastable();
 
             SettingsModel.ReadingDisplayList = new List<string> { "Standard" , "Negative", "Absolute" };
             SettingsModel.SelectedReadingDisplay = "Standard";
@@ -422,8 +421,10 @@ namespace BrateNex.Library.Pages.Panther
             SettingsModel.Units = new List<string> { "cc/s", "ml/s", "g/yr", "%/vol", "ppm", "mg/m³" };
             SettingsModel.SelectedUnits = "cc/s";
 
-            SettingsModel.SensitivityList = new List<string> { "Low", "Medium", "High" };
-            SettingsModel.SelectedSensitivity = "High";
+            SettingsModel.SensitivityList = new List<string> { GetLocalised["Low"], GetLocalised["Medium"], GetLocalised["High"] };
+            SettingsModel.SelectedSensitivity = GetLocalised["High"];
+
+            await InitialiseGastable();
 
             pageNavService.PageTitle = "Panther Settings";
 
