@@ -135,7 +135,7 @@ namespace BrateNex.Library.Pages.Panther
 
         private string GetPantherFirmwareStyle(PantherSummaryModel model)
         {
-            if(model.FirmwareVersion >= _latestFirmwareVersion)
+            if(model.FirmwareVersion >= (float)_latestFirmwareVersion)
             {
                 return pantherPassCellStyle;
             }
@@ -145,7 +145,7 @@ namespace BrateNex.Library.Pages.Panther
 
         private string GetPantherGasTableStyle(PantherSummaryModel model)
         {
-            if (model.GastableVersion >= _latestGastableVersion)
+            if (model.GastableVersion >= (float)_latestGastableVersion)
             {
                 return pantherPassCellStyle;
             }
