@@ -13,15 +13,17 @@ namespace BrateNex.Library.Services.Jalrevo
         public HeatmapDataService(IMemoryCache cache) => _cache = cache;
 
         /// <summary>
-        /// The cache key is fixed, so the first call's centre, radius and count are served to every
-        /// later call until the entry expires or InvalidateCache runs.
+        /// The cache key is fixed and the entry records its centre, radius and count, so a call with
+        /// different values regenerates the points and replaces the entry.
         /// </summary>
         public async Task<IReadOnlyList<HeatPoint>> GetHeatPointsAsync(
             double centerLat, double centerLng,
             double radiusKm, int maxPoints)
         {
-            if (_cache.TryGetValue(CacheKey, out IReadOnlyList<HeatPoint>? cached) && cached is not null)
-                return cached;
+            if (_cache.TryGetValue(CacheKey, out (double lat, double lng, double r, int n, IReadOnlyList<HeatPoint> pts) cached)
+                && cached.pts is not null && cached.lat == centerLat && cached.lng == centerLng
+                && cached.r == radiusKm && cached.n == maxPoints)
+                return cached.pts;
 
             var points = await GeneratePointsAsync(centerLat, centerLng, radiusKm, maxPoints);
 
@@ -33,7 +35,7 @@ namespace BrateNex.Library.Services.Jalrevo
                 SlidingExpiration = TimeSpan.FromMinutes(5),
                 Priority = CacheItemPriority.Low
             };
-            _cache.Set(CacheKey, points, options);
+            _cache.Set(CacheKey, (centerLat, centerLng, radiusKm, maxPoints, (IReadOnlyList<HeatPoint>)points), options);
             return points;
         }
 
