@@ -42,14 +42,16 @@ public class IonDatabaseContextFactory : IDesignTimeDbContextFactory<IonDatabase
         try
         {
             string key = SqlCipherKey.BuildKey();
-            using var connection = new SqliteConnection($"Data Source=IonDatabase.db");
+            string plainPath = PathDB.GetPath("IonDatabase.db");
+            string encryptedPath = PathDB.GetPath("IonDatabaseEn.db");
+            using var connection = new SqliteConnection($"Data Source={plainPath}");
 
             connection.Open();
             using var command = connection.CreateCommand();
             // The key goes into a SQL string literal, so single quotes are doubled.
             // sqlcipher_export copies schema and data into the attached encrypted database.
             command.CommandText = $@"
-        ATTACH DATABASE 'IonDatabaseEn.db' AS encrypted KEY '{key.Replace("'", "''")}';
+        ATTACH DATABASE '{encryptedPath.Replace("'", "''")}' AS encrypted KEY '{key.Replace("'", "''")}';
         SELECT sqlcipher_export('encrypted');
         DETACH DATABASE encrypted;";
             command.ExecuteNonQuery();
