@@ -71,6 +71,7 @@ namespace BrateNex.Database.Repos
             {
                 // Copies scalar values only. Readings in model.Datalogs are not merged into the
                 // stored record.
+                model.Id = existing.Id;
                 _db.Entry(existing).CurrentValues.SetValues(model);
             }
 

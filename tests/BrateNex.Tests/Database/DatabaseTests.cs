@@ -80,8 +80,10 @@ public class DatabaseTests
         master.Datalogs.Add(new PantherDatalogDbModel { TimeStamp = "03:04:06", Reading = 2.5 });
         Assert.True(await Repo.PantherMasterDatalogs.UpsertRangeAsync(new List<PantherMasterDatalogDbModel> { master }));
         Assert.True(Repo.PantherMasterDatalogs.CheckIfMasterDatalogExists("P-400", start));
+        Assert.True(await Repo.PantherMasterDatalogs.UpsertSingleAsync(new PantherMasterDatalogDbModel { SerialNumber = "P-400", StartTime = start, Name = "log2" }));
         var loaded = await Repo.PantherMasterDatalogs.GetWithDatalogs("P-400", start);
         Assert.Equal(new[] { 1.5, 2.5 }, loaded.Datalogs.OrderBy(d => d.TimeStamp).Select(d => d.Reading));
+        Assert.Equal("log2", loaded.Name);
         Assert.True(await Repo.PantherMasterDatalogs.DeleteAsync(start, "P-400"));
         Assert.False(Repo.PantherMasterDatalogs.CheckIfMasterDatalogExists("P-400", start));
     }
