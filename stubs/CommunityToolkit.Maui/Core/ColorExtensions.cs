@@ -1,5 +1,5 @@
 // Stand-in for the CommunityToolkit.Maui.Core colour extensions that the generated MAUI extension code
-// in 002_BrateNex/src/Microsoft calls (the package is not served here).
+// in BrateNex/src/Microsoft calls (the package is not served here).
 using Microsoft.Maui.Graphics;
 
 namespace CommunityToolkit.Maui.Core.Extensions
