@@ -1,11 +1,17 @@
 using BrateNex.ClassLibrary.AppModels;
 using BrateNex.ClassLibrary.ProductionModels.GardeVia;
 using BrateNex.ClassLibrary.ProductionModels.Lamps;
+using Microsoft.Maui.Storage;
+using Newtonsoft.Json;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Threading.Tasks;
 
 namespace BrateNex.FileStorage
 {
     /// <summary>
+    /// Storage for application-wide settings: the software settings, gas fill dwell and GardeVia
+    /// configuration, and the gas response span list, each saved and loaded as a whole.
     /// Stores each settings group as a JSON text file under the app data folder.
     /// </summary>
     public interface IAppSettingsStorageHelper
