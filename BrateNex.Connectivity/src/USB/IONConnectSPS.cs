@@ -101,7 +101,7 @@ namespace BrateNex.Connectivity.USB
 
                 // A multi-byte UTF-8 character split between two reads decodes as replacement
                 // characters.
-                var response = System.Text.Encoding.UTF8.GetString(buffer.ToArray());
+                var response = System.Text.Encoding.UTF8.GetString(buffer);
                 IONConnectBootloaderReceivedEvent?.Invoke(this, response);
             }
             catch

@@ -102,7 +102,7 @@ namespace BrateNex.Connectivity.USB
                         var buffer = new byte[_serialPort.BytesToRead];
                         await _serialPort.BaseStream.ReadAsync(buffer).ConfigureAwait(false);
 
-                        var getMessage = System.Text.Encoding.ASCII.GetString(buffer.ToArray());
+                        var getMessage = System.Text.Encoding.ASCII.GetString(buffer);
 
                         if (!string.IsNullOrEmpty(getMessage))
                         {
@@ -194,7 +194,7 @@ namespace BrateNex.Connectivity.USB
                         var buffer = new byte[_serialPort.BytesToRead];
                         await _serialPort.BaseStream.ReadAsync(buffer).ConfigureAwait(false);
 
-                        var getMessage = System.Text.Encoding.ASCII.GetString(buffer.ToArray());
+                        var getMessage = System.Text.Encoding.ASCII.GetString(buffer);
 
                         if (!string.IsNullOrEmpty(getMessage))
                         {
@@ -461,7 +461,7 @@ namespace BrateNex.Connectivity.USB
             await SerialPort.BaseStream.ReadAsync(buffer).ConfigureAwait(false);
 
             // Decoded as UTF-8 here, while probe replies are decoded as ASCII.
-            var message = Encoding.UTF8.GetString(buffer.ToArray());
+            var message = Encoding.UTF8.GetString(buffer);
 
             // Same repair as the probe: cut to the first 'C' and put back the opening brace and
             // quote. A chunk with no 'C' is dropped.

@@ -112,7 +112,7 @@ namespace BrateNex.Library.Shared
                 JalrevoConnectionDetails model = await dialog.GetReturnValueAsync<JalrevoConnectionDetails>();
 
                 // A mock unit puts the menu into offline mode, and a real unit clears it.
-                JalrevoOfflineMode = model.IsMockUnit ? true : false;
+                JalrevoOfflineMode = model.IsMockUnit;
 
 
                 await InvokeAsync(StateHasChanged);

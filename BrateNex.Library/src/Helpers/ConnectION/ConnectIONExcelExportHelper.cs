@@ -191,7 +191,7 @@ public static class ConnectIONExcelExportHelper
             }
 
             // ".xlsx" is appended to the supplied name.
-            FileSaverResult saveResult = await FileSaver.Default.SaveAsync(string.Format(fileName + ".xlsx"), stream, cancellationToken);
+            FileSaverResult saveResult = await FileSaver.Default.SaveAsync(fileName + ".xlsx", stream, cancellationToken);
             return saveResult.IsSuccessful;
         }
         catch (Exception)

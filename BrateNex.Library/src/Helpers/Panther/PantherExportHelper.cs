@@ -69,7 +69,7 @@ namespace BrateNex.Library.Helpers.Panther
                 var filename = ChartModelMasters.First().SerialNo + ".csv";
 
                 var result = await FileSaver.Default.SaveAsync(filename, stream);
-                return result.IsSuccessful ? true : false;
+                return result.IsSuccessful;
             }
             catch (Exception)
             {
@@ -93,7 +93,7 @@ namespace BrateNex.Library.Helpers.Panther
                 var filename = title + ".xlsx";
 
                 var result = await FileSaver.Default.SaveAsync(filename, stream, cancellationToken);
-                return result.IsSuccessful ? true : false;
+                return result.IsSuccessful;
             }
             finally
             {
@@ -112,7 +112,7 @@ namespace BrateNex.Library.Helpers.Panther
                 var filename = title + ".xlsx";
 
                 var result = await FileSaver.Default.SaveAsync(filename, stream, cancellationToken);
-                return result.IsSuccessful ? true : false;
+                return result.IsSuccessful;
             }
             finally
             {

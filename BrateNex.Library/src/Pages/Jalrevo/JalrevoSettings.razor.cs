@@ -135,7 +135,7 @@ namespace BrateNex.Library.Pages.Jalrevo
             SelectedSensingMode = newValue;
             // Exact, case-sensitive match on "Seeker". Renaming that list entry would leave the
             // seeker fields disabled in every mode.
-            SeekerEnabled = newValue.Equals("Seeker") ? true : false;
+            SeekerEnabled = newValue.Equals("Seeker");
             await InvokeAsync(StateHasChanged);
         }
 

@@ -630,7 +630,7 @@ namespace BrateNex.Library.Pages.Panther
             {
                 el.Selected = false;
             }
-            record.Selected = (isChecked ? true : false);
+            record.Selected = isChecked;
 
             SelectedPanther = record;
 

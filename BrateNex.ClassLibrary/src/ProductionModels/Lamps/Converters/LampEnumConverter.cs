@@ -15,89 +15,89 @@ namespace BrateNex.ClassLibrary.ProductionModels.Lamps.Converters
         /// </summary>
         public static int ConvertStringToLampFailReason(string _input)
         {
-            int resultani;
+            int result;
 
             if (string.Equals("Cracked Lamp", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 1;
+                result = 1;
             }
             else if (string.Equals("Engraving Fail", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 2;
+                result = 2;
             }
             else if (string.Equals("Getter Fail", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 3;
+                result = 3;
             }
             else if (string.Equals("Bent Stem", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 4;
+                result = 4;
             }
             else if (string.Equals("Sinter Fail", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 5;
+                result = 5;
             }
             else if (string.Equals("Burn-In Fail", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 6;
+                result = 6;
             }
             else if (string.Equals("Part Off Fail", _input, StringComparison.InvariantCultureIgnoreCase) || string.Equals("Missing", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 7;
+                result = 7;
             }
             else if (string.Equals("No Window", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 8;
+                result = 8;
             }
             else if (string.Equals("Offset Window", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 9;
+                result = 9;
             }
             else if (string.Equals("Low Output", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 10;
+                result = 10;
             }
             else if (string.Equals("No Strike", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 11;
+                result = 11;
             }
             else if (string.Equals("Shave Fail", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 12;
+                result = 12;
             }
             else if (string.Equals("Dead", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 14;
+                result = 14;
             }
             else if (string.Equals("Cracked Window", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 15;
+                result = 15;
             }
             else if (string.Equals("Cosmetic Fails", _input, StringComparison.InvariantCultureIgnoreCase) || string.Equals("Cosmetic", _input, StringComparison.InvariantCultureIgnoreCase))
             {
                 // The plural and singular spellings both map to 16. The reverse mapping returns
                 // only "Cosmetic Fails".
-                resultani = 16;
+                result = 16;
             }
             else if (string.Equals("Black Getter", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 17;
+                result = 17;
             }
             else if (string.Equals("Failed", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = -1;
+                result = -1;
             }
             else if (string.Equals("All", _input, StringComparison.InvariantCultureIgnoreCase))
             {
-                resultani = 101;
+                result = 101;
             }
             else
             {
                 // Unlisted text, including null or empty, falls through to 13, which
                 // ConvertLampFailReasonToString shows as "Pass".
-                resultani = 13;
+                result = 13;
             }
-            return resultani;
+            return result;
         }
 
         /// <summary>
