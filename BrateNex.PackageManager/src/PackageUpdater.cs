@@ -130,13 +130,13 @@ namespace BrateNex.PackageManager
                     default:
                         break;
                 }
-                var result = await new Windows.Management.Deployment.PackageManager().AddPackageAsync(new Uri($"{TargetUri}{_VersionToUpgrade.ToString()}.msix"), null, DeploymentOptions.ForceApplicationShutdown);
+                await new Windows.Management.Deployment.PackageManager().AddPackageAsync(new Uri($"{TargetUri}{_VersionToUpgrade.ToString()}.msix"), null, DeploymentOptions.ForceApplicationShutdown);
             }
             catch (Exception)
             {
                 return false;
             }
-            return await Task.FromResult(true);
+            return true;
         }
     }
 }
