@@ -255,10 +255,6 @@ public class PantherBLEService
 							    _readCharacteristicActive = true;
 						    }
 					    }
-					    catch (System.Exception ex) 
-					    when (ex.HResult == _eAccessdenied)
-					    {
-					    }
 					    catch (System.Exception)
 					    {
 					    }
@@ -284,10 +280,6 @@ public class PantherBLEService
 						    _creditsCharacteristic = ch;
 						    _creditsCharacteristicActive = true;
 					    }
-				    }
-				    catch (System.Exception ex) 
-					    when (ex.HResult == _eAccessdenied)
-				    {
 				    }
 				    catch (System.Exception)
 				    {

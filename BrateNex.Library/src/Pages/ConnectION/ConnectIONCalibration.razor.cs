@@ -432,21 +432,11 @@ public partial class ConnectIONCalibration : ComponentBase, IDisposable
                 if (mode)
                 {
                     Snackbar.Add(GetLocalised["CalSaved"], Severity.Success, x => x.SnackbarVariant = Variant.Outlined);
-                }
-                else
-                {
-                    Snackbar.Add(GetLocalised["ErrorWriteBoard"], Severity.Error);
+                    return;
                 }
             }
-            else
-            {
-                Snackbar.Add(GetLocalised["ErrorWriteBoard"], Severity.Error);
-            }
         }
-        else
-        {
-            Snackbar.Add(GetLocalised["ErrorWriteBoard"], Severity.Error);
-        }
+        Snackbar.Add(GetLocalised["ErrorWriteBoard"], Severity.Error);
     }
 
     void IDisposable.Dispose()
