@@ -202,6 +202,7 @@ namespace BrateNex.Library.Shared
             ConnectIONConnected = false;
             JalrevoConnected = false;
             PantherViewMode = false;
+            PantherInBootloader = false;
             JalrevoOfflineMode = false;
             JalrevoSensorModuleConnected = false;
 

@@ -1,4 +1,5 @@
 using BrateNex.ClassLibrary.Common.Utility;
+using BrateNex.ClassLibrary.InstrumentModels.GardeVia;
 using BrateNex.ClassLibrary.InstrumentModels.Jalrevo;
 using BrateNex.ClassLibrary.ProductionModels.Lamps;
 using BrateNex.ClassLibrary.ProductionModels.Lamps.Converters;
@@ -18,6 +19,15 @@ public class HelpersTests
         Assert.Equal("RED", LampEnumConverter.ConvertLampOutputStrikeJigNamesV2(LampEnumConverter.InvertLampOutputStrikeJigNamesV2("red")));
         Assert.Equal("Tiger", LampEnumConverter.ConvertBatchSizeToLampTypeString(40));
         Assert.Equal("LL", LampEnumConverter.ConvertBatchSizeToLampTypeString(0));
+    }
+
+    [Fact]
+    public void GardeViaHelperRoundTripsVariantsAndChecksLampSerials()
+    {
+        foreach (var variant in GardeViaHelper.GetGardeViaVariantsCollection())
+            Assert.Equal(variant, GardeViaHelper.ConvertGardeViaTypeEnumToString(GardeViaHelper.ConvertGardeViaTypeStringToEnum(variant)));
+        Assert.True(GardeViaHelper.ValidateIONLampSerialNo("12345"));
+        Assert.False(GardeViaHelper.ValidateIONLampSerialNo("1234"));
     }
 
     [Fact]

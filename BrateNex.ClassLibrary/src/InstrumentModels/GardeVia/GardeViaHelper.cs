@@ -103,8 +103,7 @@ namespace BrateNex.ClassLibrary.InstrumentModels.GardeVia
         }
 
         /// <summary>
-        /// There is no case for "All", so "All", null and any other unmatched text, such as "3ppm"
-        /// or "3 PPM", map to PPM_3. Converting ALL to text and back therefore returns PPM_3.
+        /// Null and any unmatched text, such as "3ppm" or "3 PPM", map to PPM_3.
         /// </summary>
         public static GardeViaTypes ConvertGardeViaTypeStringToEnum(string str)
         {
@@ -120,6 +119,8 @@ namespace BrateNex.ClassLibrary.InstrumentModels.GardeVia
                     return GardeViaTypes.PPM_4000;
                 case "10000 ppm":
                     return GardeViaTypes.PPM_10000;
+                case "All":
+                    return GardeViaTypes.ALL;
                 default:
                     return GardeViaTypes.PPM_3;
             }
@@ -317,7 +318,7 @@ namespace BrateNex.ClassLibrary.InstrumentModels.GardeVia
         {
             if (string.IsNullOrEmpty(str))
                 return false;
-            if (str.Length != 6 && str.Length != 6)
+            if (str.Length != 5 && str.Length != 6)
                 return false;
 
             return true;

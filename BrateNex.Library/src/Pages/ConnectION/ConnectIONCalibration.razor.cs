@@ -113,7 +113,7 @@ public partial class ConnectIONCalibration : ComponentBase, IDisposable
     protected override async void OnInitialized()
     {
         base.OnInitialized();
-        pageNavService.PageTitle = "ION Connect" + GetLocalised["Calibration"];
+        pageNavService.PageTitle = "ION Connect " + GetLocalised["Calibration"];
 
         NewCalStarted = true;
         // The timer ticks once a second on a thread-pool thread. It is created stopped and is

@@ -344,13 +344,11 @@ namespace BrateNex.Library.Pages.ConnectION
                         modbusService.PortStopBits = model.StopBits == 1 ? System.IO.Ports.StopBits.One : System.IO.Ports.StopBits.Two;
 
                         _SlaveID = model.ModbusSlaveAddress;
+                        return;
                     }
                 }
             }
-            else
-            {
-                Snackbar.Add(GetLocalised["ErrorWriteBoard"], Severity.Error);
-            };
+            Snackbar.Add(GetLocalised["ErrorWriteBoard"], Severity.Error);
         }
 
         private async void LoadSettings()
@@ -447,7 +445,7 @@ namespace BrateNex.Library.Pages.ConnectION
 
         private async Task ReadDAC()
         {
-            var settings = await modbusService.ReadTelemetry(ModbusAddress);
+            var settings = await modbusService.ReadTelemetry(_SlaveID);
 
             if (settings != null)
             {
