@@ -208,6 +208,7 @@ public class PantherDatalogDownloader : IDisposable
     public async Task DeletePantherDatalogs(List<PantherAvailableDatalogGridModel> datalogs)
     {
         // The datalog list must not be empty, for the same First() reason as above.
+        _deleteAfter = false;
         DatalogsToDeleteList.Clear();
         DatalogsToDeleteList = new List<PantherAvailableDatalogGridModel>(datalogs);
 
@@ -230,14 +231,19 @@ public class PantherDatalogDownloader : IDisposable
     }
 
     /// <summary>
-    /// Deletes the queued datalogs one by one. When none are left, delete-only mode reports the
-    /// last deleted datalog, and delete-after mode resumes the download queue.
+    /// Deletes the queued datalogs one by one. Delete-only mode reports each deleted datalog, and
+    /// when none are left delete-after mode resumes the download queue.
     /// </summary>
     private async Task DatalogDeleted()
     {
         if (DatalogsToDeleteList.Any())
         {
             DatalogsToDeleteList.Remove(_activeDatalog);
+        }
+
+        if (!_deleteAfter)
+        {
+            PantherDatalogDeletedEvent?.Invoke(this, _activeDatalog);
         }
 
         if (DatalogsToDeleteList.Any())
@@ -248,7 +254,6 @@ public class PantherDatalogDownloader : IDisposable
 
         if (!_deleteAfter)
         {
-            PantherDatalogDeletedEvent?.Invoke(this, _activeDatalog);
             return;
         }
 

@@ -71,9 +71,8 @@ namespace BrateNex.Database.Repos
 
         public async Task<PantherSettingsDbModel> UpsertAsync(PantherSettingsDbModel model)
         {
-            // Matches on SerialNumber alone, so the first stored row for the instrument is
-            // overwritten whatever its ConfigName.
-            var existing = await _db.PantherSettings.FirstOrDefaultAsync(m => m.SerialNumber == model.SerialNumber);
+            // SerialNumber and ConfigName together pick out one stored configuration.
+            var existing = await _db.PantherSettings.FirstOrDefaultAsync(m => m.SerialNumber == model.SerialNumber && m.ConfigName == model.ConfigName);
 
             if (existing == null)
             {

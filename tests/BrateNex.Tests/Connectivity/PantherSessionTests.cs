@@ -50,6 +50,13 @@ public class PantherSessionTests
         Assert.Equal(120, readings.Count);
         Assert.Equal("01/12/2026 09:00:10", readings[1].TimeStamp);
         Assert.DoesNotContain(panther.AvailableDatalogs, d => d.StartTime == first.StartTime);
+
+        var deleted = new List<string>();
+        var bothDeleted = new TaskCompletionSource();
+        manager.PantherDatalogDownloader.PantherDatalogDeletedEvent += (_, log) => { deleted.Add(log.StartTime); if (deleted.Count == 2) bothDeleted.TrySetResult(); };
+        await manager.PantherDatalogDownloader.DeletePantherDatalogs([new() { StartTime = first.StartTime }, new() { StartTime = "02/12/2026 14:30:00" }]);
+        await bothDeleted.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal([first.StartTime, "02/12/2026 14:30:00"], deleted);
         await ((ConnectionManager)manager).DisconnectFromActivePantherAsync();
     }
 

@@ -45,6 +45,7 @@ public class DatabaseTests
     public async Task PantherSettingsMarksFilesSavedOnDevice()
     {
         await Repo.PantherSettings.UpsertAsync(new PantherSettingsDbModel { SerialNumber = "P-200", ConfigName = "cfgA" });
+        await Repo.PantherSettings.UpsertAsync(new PantherSettingsDbModel { SerialNumber = "P-200", ConfigName = "cfgB" });
         Assert.Null(await Repo.PantherSettings.GetAsync("P-200"));
         Assert.True(await Repo.PantherSettings.CheckForExistingConfigurationName("cfgA", "P-200"));
         await Repo.PantherSettings.UpdateWithActiveSettingsFiles(new List<string> { "cfgA" }, "P-200");

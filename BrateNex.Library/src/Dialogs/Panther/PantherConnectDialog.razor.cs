@@ -375,10 +375,10 @@ namespace BrateNex.Library.Dialogs.Panther
                 });
 
 
-                // Each discovery event adds a row without checking for an existing serial, so the
-                // same unit can be listed more than once. Item1 is the serial and Item2 the COM
+                // Duplicate serials are ignored, as for BLE. Item1 is the serial and Item2 the COM
                 // port.
-                PantherSelectionCollection.Add(new PantherSelectDialogModel(ConnectionType.USB, data.Item1) {COMPort = data.Item2 });
+                if (!PantherSelectionCollection.Any(x => x.SerialNo == data.Item1))
+                    PantherSelectionCollection.Add(new PantherSelectDialogModel(ConnectionType.USB, data.Item1) {COMPort = data.Item2 });
 
                 StateHasChanged();
             });

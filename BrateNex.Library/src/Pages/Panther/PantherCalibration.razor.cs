@@ -832,7 +832,7 @@ public partial class PantherCalibration : ComponentBase, IDisposable
         PantherCalibrations.Add(new PantherCalibrationInfoGridModel()
         {
             Status = GetLocalised["Pending"],
-            CalDate = PantherCalibrationModel.CalibrationDate,
+            CalDate = DateTime.ParseExact(PantherCalibrationModel.CalibrationDate, "d", ionCulture).ToShortDateString(),
             CalName = PantherCalibrationModel.CalibrationName,
             CalGas = PantherCalibrationModel.CalGas.GasName,
             FactoryCal = false,

@@ -52,8 +52,7 @@ namespace BrateNex.Library.Pages.Panther
         private string? _currentUnits = string.Empty;
 
         /// <summary>
-        /// Fixed culture used when parsing sample timestamps. Start and end times elsewhere go
-        /// through DateTime.Parse, which uses the current culture instead.
+        /// Fixed culture used when parsing sample timestamps and start times, which are stored en-GB.
         /// </summary>
         private CultureInfo ionCulture = new CultureInfo("en-GB");
         /// <summary>
@@ -546,9 +545,8 @@ namespace BrateNex.Library.Pages.Panther
             {
                 await LoadDatalogDetails(SelectedPanther.SerialNo);
 
-                // After a download, the table is reordered oldest first by start date, parsed with
-                // the current culture.
-                DatalogDetailsList.Sort((x, y) => DateTime.Parse(x.StartDate).CompareTo(DateTime.Parse(y.StartDate)));
+                // After a download, the table is reordered oldest first by start date.
+                DatalogDetailsList.Sort((x, y) => DateTime.Parse(x.StartDate, ionCulture).CompareTo(DateTime.Parse(y.StartDate, ionCulture)));
             }
             await InvokeAsync(() =>
             {
@@ -603,7 +601,7 @@ namespace BrateNex.Library.Pages.Panther
         private async Task LoadDatalogDetails(string serialNo)
         {
             DatalogDetailsList.Clear();
-            foreach (var el in (await fileStorage.PantherStorageHelper.GetMasterDatalogs(serialNo)).OrderByDescending(x => DateTime.Parse(x.StartTime)))
+            foreach (var el in (await fileStorage.PantherStorageHelper.GetMasterDatalogs(serialNo)).OrderByDescending(x => DateTime.Parse(x.StartTime, ionCulture)))
             {
                 DatalogDetailsList.Add(new DatalogDetailsTableModel()
                 {

@@ -261,7 +261,7 @@ namespace BrateNex.Library.Pages.Panther
         {
             await GastableHelper.CheckDatabaseInit();
             // The stored table is looked up by the version recorded on the connected instrument.
-            ActiveGastable = await GastableHelper.LoadGastableFromDatabaseAsync(Convert.ToDouble(connectionManager.ConnectedPanther.PantherMetaData.GastableVersion));
+            ActiveGastable = await GastableHelper.LoadGastableFromDatabaseAsync(Convert.ToDouble(connectionManager.ConnectedPanther.PantherMetaData.GastableVersion, CultureInfo.InvariantCulture));
 
             SelectedGastableVersion = connectionManager.ConnectedPanther.PantherMetaData.GastableVersion ?? "1";
 

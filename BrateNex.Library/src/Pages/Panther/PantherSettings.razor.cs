@@ -453,7 +453,7 @@ namespace BrateNex.Library.Pages.Panther
 
             await GastableHelper.CheckDatabaseInit();
 
-            ActiveGastable = await GastableHelper.LoadGastableFromDatabaseAsync(Convert.ToDouble(connectionManager.ConnectedPanther.PantherMetaData.GastableVersion));
+            ActiveGastable = await GastableHelper.LoadGastableFromDatabaseAsync(Convert.ToDouble(connectionManager.ConnectedPanther.PantherMetaData.GastableVersion, CultureInfo.InvariantCulture));
 
             PopulateDetectionGases();
         }
