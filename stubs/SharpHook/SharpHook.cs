@@ -5,7 +5,7 @@ using SharpHook.Native;
 
 namespace SharpHook.Native
 {
-    public enum KeyCode { VcUndefined, VcD, VcP, VcT, VcF11 }
+    public enum KeyCode { VcUndefined, VcD, VcN, VcP, VcT, VcF11 }
 
     [Flags]
     public enum ModifierMask { None = 0, LeftCtrl = 1 << 1, RightCtrl = 1 << 5 }

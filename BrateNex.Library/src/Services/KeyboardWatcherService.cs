@@ -51,6 +51,11 @@ namespace BrateNex.Library.Services
                 { KeyboardEvent?.Invoke(this, KeyboardEvents.CTRL_D); }
             }
 
+            if (e.Data.KeyCode == SharpHook.Native.KeyCode.VcN && e.RawEvent.Mask.HasCtrl())
+            {
+                { KeyboardEvent?.Invoke(this, KeyboardEvents.CTRL_N); }
+            }
+
             if (e.Data.KeyCode == SharpHook.Native.KeyCode.VcT && e.RawEvent.Mask.HasCtrl())
             {
                 { KeyboardEvent?.Invoke(this, KeyboardEvents.CTRL_T); }

@@ -61,6 +61,9 @@ public class FileStorageTests
         var panther = files.PantherStorageHelper;
         Assert.True(await panther.SaveFirmwareFile(new byte[] { 5, 0, 0, 0 }, "2.5"));
         Assert.Contains("2.5", panther.GetFirmwareVersions());
+        Assert.True(await panther.SaveFirmwareFile(new byte[] { 5, 0, 0, 0 }, "10.0"));
+        Assert.Equal("10.0", panther.GetLatestFirmwareVersion());
+        File.Delete(Path.Combine(TestAppData.Folder, "PantherFirmware", "10.0.txt"));
         Assert.Equal(new uint[] { 5 }, await panther.ReadFirmwareFile("2.5"));
     }
 

@@ -19,6 +19,8 @@ public class IonConnectPageTests
         await using var ctx = new AppContext();
         var words = Enumerable.Range(0, 130).SelectMany(i => BitConverter.GetBytes(0x20000000u + (uint)i)).ToArray();
         await ctx.Services.GetRequiredService<IFileService>().ConnectIONStorageHelper.SaveFirmwareFile(words, "1.10");
+        // With no board connected the page still opens.
+        Assert.Contains("Update firmware", ctx.Render<ConnectIONSettings>().Markup);
         ctx.Services.GetRequiredService<IConnectionManager>().ConnectedConnectION =
             new ConnectIONMetaData { SerialNo = "xxxxx-xxxxx", SlaveID = 1, COMPortName = InstrumentCollection.IonConnectPort, InBootloader = true };
 

@@ -443,11 +443,11 @@ namespace BrateNex.Library.Dialogs.Panther
             // parse advertisement string
             // example for Left Panther " FE FF 06 E9 63 FC 00 FF 00000007 FF 026DF38E FF 00FFCB4B FF 00000000 FF 00000000"
             string[] splitStr = model.AdvertisementString.Split("FF");
-            // The advertisement string is split on every "FF" substring, and it must give exactly
+            // The advertisement string is split on every "FF" substring, and it must give at least
             // six parts. Split with a string is an ordinal substring match, so an "FF" inside a
-            // data field also counts as a separator. For example, "12345678FFaFFbFFcFFdFFe" gives
-            // six parts with serial "12345678".
-            if (splitStr.Length != 6) return;
+            // data field also counts as a separator and adds parts. For example,
+            // "12345678FFaFFbFFcFFdFFe" gives six parts with serial "12345678".
+            if (splitStr.Length < 6) return;
 
             if (string.IsNullOrEmpty(splitStr[0])) return;
             // The first part becomes the serial number and must be exactly eight characters. Any

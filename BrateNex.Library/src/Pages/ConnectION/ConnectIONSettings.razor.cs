@@ -171,9 +171,10 @@ namespace BrateNex.Library.Pages.ConnectION
 
             GetFirmwareVersions();
 
-            // In bootloader mode, board info, settings and PID supply are not read. Serial number
-            // and versions keep their defaults, and only the firmware panel is shown.
-            if (!connectionManager.ConnectedConnectION.InBootloader)
+            // In bootloader mode, or with no board connected, board info, settings and PID supply
+            // are not read. Serial number and versions keep their defaults; in bootloader mode only
+            // the firmware panel is shown.
+            if (connectionManager.ConnectedConnectION?.InBootloader == false)
             {
                 await ReadBoardInfo();
                 await ReadCurrentSettings();
@@ -289,7 +290,7 @@ namespace BrateNex.Library.Pages.ConnectION
 
         private async Task WriteSettingsToBoard()
         {
-            if (connectionManager.ConnectedConnectION.InBootloader)
+            if (connectionManager.ConnectedConnectION?.InBootloader == true)
             {
                 return;
             }
@@ -355,7 +356,7 @@ namespace BrateNex.Library.Pages.ConnectION
         {
             // Loading and saving presets are blocked in bootloader mode and while firmware is
             // being written.
-            if (connectionManager.ConnectedConnectION.InBootloader || _firmwareUpdateBusy)
+            if (connectionManager.ConnectedConnectION?.InBootloader == true || _firmwareUpdateBusy)
             {
                 return;
             }
@@ -387,7 +388,7 @@ namespace BrateNex.Library.Pages.ConnectION
 
         private async void SaveSettings()
         {
-            if (connectionManager.ConnectedConnectION.InBootloader || _firmwareUpdateBusy)
+            if (connectionManager.ConnectedConnectION?.InBootloader == true || _firmwareUpdateBusy)
             {
                 return;
             }
@@ -674,7 +675,7 @@ namespace BrateNex.Library.Pages.ConnectION
                 // The handler is removed before the connect attempt and added only after it
                 // succeeds. Repeated starts therefore never leave more than one subscription.
                 _IONConnectSPS.IONConnectBootloaderReceivedEvent -= OnFirmwareUpdateDataReceived;
-                var result2 = await _IONConnectSPS.ConnectAsync(connectionManager.ConnectedConnectION.COMPortName!);
+                var result2 = await _IONConnectSPS.ConnectAsync(connectionManager.ConnectedConnectION?.COMPortName!);
 
                 if (result2)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using BrateNex.ClassLibrary.InstrumentModels.Panther;
 using BrateNex.Connectivity.Models.Panther;
@@ -132,9 +133,8 @@ namespace BrateNex.Library.Pages.Panther
                 stack.AddComponentParameter(40, "ValueChanged", EventCallback.Factory.Create<string>(this, value => SelectedFirmwareVersion = value));
                 stack.AddAttribute(41, "ChildContent", (RenderFragment)(items =>
                 {
-                    // Versions are ordered as text, not as version numbers. For example, "9.1"
-                    // sorts above "10.0".
-                    foreach (var version in FirmwareVersions.OrderByDescending(x => x))
+                    // Versions are ordered as numbers, so "10.0" sorts above "9.1".
+                    foreach (var version in FirmwareVersions.OrderByDescending(x => decimal.Parse(x, CultureInfo.InvariantCulture)))
                     {
                         items.OpenComponent<MudSelectItem<string>>(42);
                         items.AddComponentParameter(43, "Value", version);
@@ -197,7 +197,7 @@ namespace BrateNex.Library.Pages.Panther
             FirmwareVersions = fileStorage.PantherStorageHelper.GetFirmwareVersions();
             // With no stored versions, the selection stays null.
             if(FirmwareVersions.Any())
-                SelectedFirmwareVersion = FirmwareVersions.Max();
+                SelectedFirmwareVersion = FirmwareVersions.MaxBy(x => decimal.Parse(x, CultureInfo.InvariantCulture));
             SetupTimers();
             await InvokeAsync(StateHasChanged);
 

@@ -269,8 +269,8 @@ namespace BrateNex.FileStorage.ConnectION
         }
 
         /// <summary>
-        /// Max compares the names as strings, not numbers. When the folder is empty the default is
-        /// "0.1".
+        /// Versions are compared as numbers, so "10.00" is later than "9.50". When the folder is
+        /// empty the default is "0.1".
         /// </summary>
         public string GetLatestFirmwareVersion()
         {
@@ -286,7 +286,7 @@ namespace BrateNex.FileStorage.ConnectION
 
             if (firmwareVersions.Any())
             {
-                return firmwareVersions.Max();
+                return firmwareVersions.MaxBy(x => decimal.Parse(x, CultureInfo.InvariantCulture));
             }
             else
             {

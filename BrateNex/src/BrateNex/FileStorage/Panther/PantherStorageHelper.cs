@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -368,8 +369,8 @@ namespace BrateNex.FileStorage.Panther
         }
 
         /// <summary>
-        /// Max compares the version names as strings, character by character, not as numbers. With
-        /// no stored files the default "1.0" is returned.
+        /// Versions are compared as numbers, so "10.0" is later than "9.5". With no stored files the
+        /// default "1.0" is returned.
         /// </summary>
         public string GetLatestFirmwareVersion()
         {
@@ -385,7 +386,7 @@ namespace BrateNex.FileStorage.Panther
 
             if (firmwareVersions.Any())
             {
-                return firmwareVersions.Max();
+                return firmwareVersions.MaxBy(x => decimal.Parse(x, CultureInfo.InvariantCulture));
             }
             else
             {
@@ -437,7 +438,7 @@ namespace BrateNex.FileStorage.Panther
         }
 
         /// <summary>
-        /// String comparison as for firmware. The default when the folder is empty is "0.01".
+        /// Compared as numbers, as for firmware. The default when the folder is empty is "0.01".
         /// </summary>
         public string GetLatestBootloaderVersion()
         {
@@ -453,7 +454,7 @@ namespace BrateNex.FileStorage.Panther
 
             if (firmwareVersions.Any())
             {
-                return firmwareVersions.Max();
+                return firmwareVersions.MaxBy(x => decimal.Parse(x, CultureInfo.InvariantCulture));
             }
             else
             {
@@ -505,7 +506,7 @@ namespace BrateNex.FileStorage.Panther
         }
 
         /// <summary>
-        /// String comparison again. The default when nothing is stored is "1.0".
+        /// Compared as numbers again. The default when nothing is stored is "1.0".
         /// </summary>
         public string GetLatestBUTFirmwareVersion()
         {
@@ -521,7 +522,7 @@ namespace BrateNex.FileStorage.Panther
 
             if (firmwareVersions.Any())
             {
-                return firmwareVersions.Max();
+                return firmwareVersions.MaxBy(x => decimal.Parse(x, CultureInfo.InvariantCulture));
             }
             else
             {
